@@ -20,9 +20,7 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Devices;
 
-using NE;
 
-using Wellevio.Utility;
 using Wellevio.Dao;
 using Wellevio.MailService;
 using Wellevio.XMLDB;
@@ -240,7 +238,7 @@ namespace Wellevio.MailUI
             {
                 string szBoxName = NavigationContext.QueryString["Box"];
                 string szMailID = NavigationContext.QueryString["MailId"];
-                mOldMailID = Utility.Utility.SpecialBase64Decode(szMailID);
+                mOldMailID = Utility.SpecialBase64Decode(szMailID);
 
                 if (mOldMailID != string.Empty)
                 {
@@ -250,7 +248,7 @@ namespace Wellevio.MailUI
                     }
 
                     mOldMailBox = MailBoxConverter.ConvertNameToType(szBoxName);
-                    if (mOldMailBox == MailBox.NONE)
+                    if (mOldMailBox == MailBox.Unknown)
                     {
                         NELog.LogMsg(LogLevel.ERROR, String.Format("写邮件 箱子不认识 ID:{0};Box:{1}", szMailID, szBoxName));
                         return;
@@ -272,7 +270,7 @@ namespace Wellevio.MailUI
             if (NavigationContext.QueryString.ContainsKey("Contact"))
             {
                 string szContact = NavigationContext.QueryString["Contact"];
-                szContact = Utility.Utility.SpecialBase64Decode(szContact);
+                szContact = Utility.SpecialBase64Decode(szContact);
                 if (szContact != String.Empty)
                 {
                     this.edTo.Text = szContact;
@@ -405,7 +403,7 @@ namespace Wellevio.MailUI
             {
                 return;
             }
-            string ID = Utility.Utility.GetRandomId(10);
+            string ID = Utility.GetRandomId(10);
             string ForwardUID = this.mForwardID;
             string From = GetCurrentFrom();
 
@@ -451,7 +449,7 @@ namespace Wellevio.MailUI
 
         private void OnSaveAsDraftClick(object sender, EventArgs e)
         {
-            string ID = Utility.Utility.GetRandomId(10);
+            string ID = Utility.GetRandomId(10);
             string ForwardUID = this.mForwardID;
             string From = GetCurrentFrom();
 
@@ -1306,13 +1304,13 @@ namespace Wellevio.MailUI
 
             List<string> szFroms = GetFroms();
             this.tbFrom.Text = StringResourceManager.GetString(StringResourceID.SID_From);
-            if (Utility.Utility.GlobalUser != null)
+            if (Utility.GlobalUser != null)
             {
-                this.edFrom.Text = Utility.Utility.GlobalUser;
+                this.edFrom.Text = Utility.GlobalUser;
             }
-            else if (Utility.Utility.WellevioState.BindingMail != null)
+            else if (Utility.WellevioState.BindingMail != null)
             {
-                this.edFrom.Text = Utility.Utility.WellevioState.BindingMail;
+                this.edFrom.Text = Utility.WellevioState.BindingMail;
             }
             else
             {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Linq;
-using Mag.MagControls;
 using System.Windows;
 using Wellevio.XMLDB;
 

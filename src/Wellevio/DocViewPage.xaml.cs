@@ -125,10 +125,10 @@ namespace Wellevio
 			szTemplate = szTemplate.Replace("<!--WELLEVIO_iPageTextColor-->", GetFrontColor());
 
 
-			szHTML = MailUI.TextCov.ReplaceBody(szHTML);
+			szHTML = TextCov.ReplaceBody(szHTML);
 
 			szTemplate = szTemplate.Replace("<!--WELLEVIO_MAIL_CONTENT-->", szHTML);
-			HtmlViewer.NavigateToString(MailUI.TextCov.ToAsicc(szTemplate));
+			HtmlViewer.NavigateToString(TextCov.ToAsicc(szTemplate));
 		}
 
 		private string GetBackColor()

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
-using Mag.Utilities;
 using Wellevio.MailService;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;

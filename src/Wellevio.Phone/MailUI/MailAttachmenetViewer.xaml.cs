@@ -83,8 +83,8 @@ namespace Wellevio.MailUI
                         NELog.LogMsg(LogLevel.ERROR, string.Format(
                             "附件 邮件下载失败ID={0} url={1} box={2}",
                             mMailID, mAttachmentUrl, mMailBox));
-                        MessageBox.Show(Wellevio.MailService.StringResourceManager.GetString(
-                            Wellevio.MailService.StringResourceID.SID_AttachmentLoadFailed));
+                        MessageBox.Show(Wellevio.StringResourceManager.GetString(
+                            Wellevio.StringResourceID.SID_AttachmentLoadFailed));
                         NavigationService.GoBack();
                     }    
 
@@ -98,8 +98,8 @@ namespace Wellevio.MailUI
                         NELog.LogMsg(LogLevel.ERROR, string.Format(
                             "附件 邮件预览失败ID={0} url={1} box={2}",
                             mMailID, mAttachmentUrl, mMailBox));
-                        MessageBox.Show(Wellevio.MailService.StringResourceManager.GetString(
-                            Wellevio.MailService.StringResourceID.SID_AttachmentPreviewFailed));
+                        MessageBox.Show(Wellevio.StringResourceManager.GetString(
+                            Wellevio.StringResourceID.SID_AttachmentPreviewFailed));
                         NavigationService.GoBack();
                     }    
 
@@ -637,7 +637,7 @@ namespace Wellevio.MailUI
             HtmlPanel.Visibility = System.Windows.Visibility.Visible;
 
             string szTemplate =
-                Wellevio.MailService.Utility.GetStringFromFile("/Res/AttachmentTemplate.html");
+                Wellevio.Utility.GetStringFromFile("/Res/AttachmentTemplate.html");
             FormatMail(szTemplate, szHTML);
         }
         #endregion

@@ -11,8 +11,6 @@ using System.IO;
 using System.Xml.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Mag.ClassLibrary.Log;
-using Mag.ClassLibrary.Xml;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Net.NetworkInformation;

@@ -218,12 +218,11 @@ namespace Wellevio.MailService
             WebClient wc = new WebClient();
             wc.OpenWriteAsync(new Uri(uri, UriKind.Absolute));
             wc.OpenWriteCompleted += new OpenWriteCompletedEventHandler(wcWrite_OpenWriteCompleted);
-            wc.WriteStreamClosed += new WriteStreamClosedEventHandler(wcWrite_WriteStreamClosed);
         }
 
         string WriteData;
 
-        private void wcWrite_WriteStreamClosed(object sender, WriteStreamClosedEventArgs e)
+        private void wcWrite_WriteStreamClosed(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
             if (e.Error == null)
             {
@@ -241,6 +240,7 @@ namespace Wellevio.MailService
             byte[] data = Encoding.UTF8.GetBytes(WriteData);
             e.Result.Write(data, 0, data.Length);
             e.Result.Close();
+            wcWrite_WriteStreamClosed(sender, e);
         }
     }
 }

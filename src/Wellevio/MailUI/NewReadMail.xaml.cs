@@ -100,7 +100,7 @@ namespace Wellevio.MailUI
                     mMailBox = MailBoxConverter.ConvertNameToType(box);
 
                     //兼容  如果盒子类型错误则退回
-                    if (mMailBox == MailBox.MailBoxType_NONE)
+                    if (mMailBox == MailBox.Unknown)
                     {
                         return;
                     }
@@ -361,7 +361,7 @@ namespace Wellevio.MailUI
         private void OnMailLoaded(object send, EventHandlersArgs e)
         {
             //加载失败，直接退回
-            if (e.States == Wellevio.MailService.States.Failed)
+            if (e.States == Wellevio.States.Failed)
             {
                 Deployment.Current.Dispatcher.BeginInvoke (
                     () =>

@@ -11,7 +11,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Wellevio.MailService;
 using Wellevio.Dao;
-using RegisteredAccount;
 using Wellevio.WellevioControl;
 
 namespace Wellevio.MultiAccount

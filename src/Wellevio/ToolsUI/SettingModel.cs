@@ -5,7 +5,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using Wellevio.XMLDB;
-using Wellevio.TypeDef;
 
 namespace Wellevio.ToolsUI
 {

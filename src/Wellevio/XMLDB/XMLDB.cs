@@ -9,7 +9,6 @@ using System.IO;
 using System.Xml.Linq;
 using System.IO.IsolatedStorage;
 using System.Text;
-using Wellevio.NDBOrm;
 
 namespace Wellevio.XMLDB
 {

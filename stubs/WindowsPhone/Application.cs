@@ -1,0 +1,109 @@
+// Stand-in for the Windows Phone 7.1 platform: System.Windows.Application (resources, XAML loading, lifetime objects).
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Media;
+using System.Windows.Resources;
+
+namespace System.Windows
+{
+    public class Application
+    {
+        private static Application sCurrent;
+        public static Application Current { get { return sCurrent; } }
+
+        public Application()
+        {
+            sCurrent = this;
+            Resources = Theme.Create();
+            ApplicationLifetimeObjects = new List<object>();
+        }
+
+        public ResourceDictionary Resources { get; private set; }
+        public UIElement RootVisual { get; set; }
+        public IList ApplicationLifetimeObjects { get; private set; }
+        public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+
+        internal static void Forget() { sCurrent = null; }
+
+        /// <summary>An exception that left a piece of UI work: the app's handler sees it; unhandled, the app closes.</summary>
+        internal static void RaiseUnhandled(Exception e)
+        {
+            if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+            Application app = sCurrent;
+            ApplicationUnhandledExceptionEventArgs args = new ApplicationUnhandledExceptionEventArgs(e, false);
+            if (app != null && app.UnhandledException != null)
+            {
+                try { app.UnhandledException(app, args); }
+                catch (Exception inner) { e = inner; }
+            }
+            if (!args.Handled && WindowsPhone.Phone.Current != null) WindowsPhone.Phone.Current.Crash(e);
+        }
+
+        /// <summary>Builds the element tree of the XAML at the component URI onto the given object.</summary>
+        public static void LoadComponent(object component, Uri resourceLocator)
+        {
+            Assembly assembly;
+            string path = ResourcePath(resourceLocator, out assembly);
+            using (Stream s = OpenResource(assembly ?? component.GetType().Assembly, path))
+            {
+                if (s == null) throw new Markup.XamlParseException("no XAML resource at " + resourceLocator);
+                Markup.XamlReader.LoadInto(component, s, resourceLocator.OriginalString);
+            }
+        }
+
+        /// <summary>Reads one of the app's resources: "wellevio;component/Res/x", "/Wellevio;component/Res/x" or "/Res/x".</summary>
+        public static StreamResourceInfo GetResourceStream(Uri uriResource)
+        {
+            Assembly assembly;
+            string path = ResourcePath(uriResource, out assembly);
+            if (assembly == null && sCurrent != null) assembly = sCurrent.GetType().Assembly;
+            Stream s = assembly != null ? OpenResource(assembly, path) : null;
+            return s == null ? null : new StreamResourceInfo(s, null);
+        }
+
+        internal static string ResourcePath(Uri uri, out Assembly assembly)
+        {
+            string s = uri.OriginalString.TrimStart('/');
+            assembly = null;
+            int i = s.IndexOf(";component/", StringComparison.OrdinalIgnoreCase);
+            if (i >= 0)
+            {
+                string name = s.Substring(0, i);
+                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+                    if (string.Equals(a.GetName().Name, name, StringComparison.OrdinalIgnoreCase)) assembly = a;
+                s = s.Substring(i + ";component/".Length);
+            }
+            int q = s.IndexOf('?');
+            return q >= 0 ? s.Substring(0, q) : s;
+        }
+
+        internal static Stream OpenResource(Assembly assembly, string path)
+        {
+            foreach (string name in assembly.GetManifestResourceNames())
+                if (string.Equals(name, path, StringComparison.OrdinalIgnoreCase)) return assembly.GetManifestResourceStream(name);
+            return null;
+        }
+    }
+
+    /// <summary>The phone's own theme resources (dark theme).</summary>
+    internal static class Theme
+    {
+        public static ResourceDictionary Create()
+        {
+            ResourceDictionary r = new ResourceDictionary();
+            Color accent = Color.FromArgb(0xFF, 0x1B, 0xA1, 0xE2);
+            r["PhoneAccentColor"] = accent;
+            r["PhoneAccentBrush"] = new SolidColorBrush(accent);
+            r["PhoneForegroundBrush"] = new SolidColorBrush(Colors.White);
+            r["PhoneBackgroundBrush"] = new SolidColorBrush(Colors.Black);
+            r["PhoneChromeBrush"] = new SolidColorBrush(Color.FromArgb(0xFF, 0x1F, 0x1F, 0x1F));
+            r["PhoneFontFamilyNormal"] = new FontFamily("Segoe WP");
+            r["PhoneFontSizeNormal"] = 20.0;
+            foreach (string style in new[] { "PhoneTextNormalStyle", "PhoneTextTitle1Style", "PhoneTextLargeStyle", "PhoneTextSubtleStyle" })
+                r[style] = new Style { TargetType = typeof(Controls.TextBlock) };
+            return r;
+        }
+    }
+}
