@@ -30,7 +30,7 @@ static class Program
     {
         Console.OutputEncoding = Encoding.UTF8;
         Console.InputEncoding = Encoding.UTF8;
-        Phone phone = Phone.Start(typeof(Wellevio.App).Assembly, args.Contains("--fresh"));
+        Phone phone = Phone.Start(typeof(Wellevio.App).Assembly.Location, args.Contains("--fresh"));
         Console.WriteLine(Help);
         Console.WriteLine();
         Console.WriteLine(phone.Screen());
@@ -71,7 +71,8 @@ static class Program
             {
                 Console.WriteLine("! " + e.Message);
             }
-            Console.WriteLine(phone.Screen());
+            try { Console.WriteLine(phone.Screen()); }
+            catch (Exception e) { Console.WriteLine("! " + e.Message); }
             Console.WriteLine();
         }
         phone.Close();

@@ -15,6 +15,7 @@ namespace System.Windows
 
         public Application()
         {
+            SilverlightHttp.Register();
             sCurrent = this;
             Resources = Theme.Create();
             ApplicationLifetimeObjects = new List<object>();
@@ -44,9 +45,7 @@ namespace System.Windows
         /// <summary>Builds the element tree of the XAML at the component URI onto the given object.</summary>
         public static void LoadComponent(object component, Uri resourceLocator)
         {
-            Assembly assembly;
-            string path = ResourcePath(resourceLocator, out assembly);
-            using (Stream s = OpenResource(assembly ?? component.GetType().Assembly, path))
+            using (Stream s = OpenResource(component.GetType().Assembly, ResourcePath(resourceLocator)))
             {
                 if (s == null) throw new Markup.XamlParseException("no XAML resource at " + resourceLocator);
                 Markup.XamlReader.LoadInto(component, s, resourceLocator.OriginalString);
@@ -56,25 +55,16 @@ namespace System.Windows
         /// <summary>Reads one of the app's resources: "wellevio;component/Res/x", "/Wellevio;component/Res/x" or "/Res/x".</summary>
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
-            Assembly assembly;
-            string path = ResourcePath(uriResource, out assembly);
-            if (assembly == null && sCurrent != null) assembly = sCurrent.GetType().Assembly;
-            Stream s = assembly != null ? OpenResource(assembly, path) : null;
+            Stream s = sCurrent != null ? OpenResource(sCurrent.GetType().Assembly, ResourcePath(uriResource)) : null;
             return s == null ? null : new StreamResourceInfo(s, null);
         }
 
-        internal static string ResourcePath(Uri uri, out Assembly assembly)
+        /// <summary>The path inside the app of a resource URI (the app is the one assembly there is).</summary>
+        internal static string ResourcePath(Uri uri)
         {
             string s = uri.OriginalString.TrimStart('/');
-            assembly = null;
             int i = s.IndexOf(";component/", StringComparison.OrdinalIgnoreCase);
-            if (i >= 0)
-            {
-                string name = s.Substring(0, i);
-                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-                    if (string.Equals(a.GetName().Name, name, StringComparison.OrdinalIgnoreCase)) assembly = a;
-                s = s.Substring(i + ";component/".Length);
-            }
+            if (i >= 0) s = s.Substring(i + ";component/".Length);
             int q = s.IndexOf('?');
             return q >= 0 ? s.Substring(0, q) : s;
         }
@@ -103,6 +93,33 @@ namespace System.Windows
             r["PhoneFontSizeNormal"] = 20.0;
             foreach (string style in new[] { "PhoneTextNormalStyle", "PhoneTextTitle1Style", "PhoneTextLargeStyle", "PhoneTextSubtleStyle" })
                 r[style] = new Style { TargetType = typeof(Controls.TextBlock) };
+            return r;
+        }
+    }
+}
+
+namespace System.Windows
+{
+    using System.Net;
+
+    /// <summary>Silverlight's HttpWebRequest reads the whole response before handing it over (the stream can seek).</summary>
+    internal class SilverlightHttp : IWebRequestCreate
+    {
+        private static bool sRegistered;
+
+        public static void Register()
+        {
+            if (sRegistered) return;
+            sRegistered = true;
+#pragma warning disable SYSLIB0014
+            WebRequest.RegisterPrefix("http://", new SilverlightHttp());
+        }
+
+        public WebRequest Create(Uri uri)
+        {
+            HttpWebRequest r = WebRequest.CreateHttp(uri);
+#pragma warning restore SYSLIB0014
+            r.AllowReadStreamBuffering = true;
             return r;
         }
     }

@@ -124,7 +124,8 @@ namespace System.Windows.Controls
 
     public class TextBlock : FrameworkElement
     {
-        public string Text { get; set; } = "";
+        private string mText = "";
+        public string Text { get { return mText; } set { mText = value ?? ""; } }
         public Brush Foreground { get; set; }
         public double FontSize { get; set; }
         public FontFamily FontFamily { get; set; }

@@ -6,6 +6,8 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
@@ -23,8 +25,10 @@ namespace WindowsPhone
     {
         public static Phone Current { get; private set; }
 
-        private readonly Assembly mApp;
+        private readonly string mAppPath;
+        private Assembly mApp;
         private readonly Dispatcher mUI = Deployment.Current.UIDispatcher;
+        private List<string[]> mSerializedState;
         private readonly List<string> mMessages = new List<string>();
         private readonly Queue<MessageBoxResult> mAnswers = new Queue<MessageBoxResult>();
         private PhoneApplicationFrame mFrame;
@@ -39,15 +43,19 @@ namespace WindowsPhone
         public bool IsRunning { get { return Application.Current != null && mClosedReason == null && mTombstone == null; } }
         public Exception Crashed { get; private set; }
 
-        private Phone(Assembly app) { mApp = app; SavedState = new Dictionary<string, object>(); }
+        private Phone(string appPath) { mAppPath = appPath; SavedState = new Dictionary<string, object>(); }
 
-        /// <summary>Starts the app as the phone does: App, its RootFrame at the manifest's NavigationPage, Launching.</summary>
-        public static Phone Start(Assembly app, bool freshStore = false)
+        /// <summary>The app's assembly as this run of it loaded it (each run is a new process: its statics start anew).</summary>
+        public Assembly App { get { return mApp; } }
+
+        /// <summary>Starts the app (the assembly at that path) as the phone does: App, its RootFrame at the manifest's
+        /// NavigationPage, Launching. A fresh store is the isolated storage of a newly installed app.</summary>
+        public static Phone Start(string appPath, bool freshStore = false)
         {
             if (Current != null) Current.Close();
             if (freshStore)
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication()) store.Remove();
-            Phone phone = new Phone(app);
+            Phone phone = new Phone(appPath);
             Current = phone;
             phone.mUI.Invoke(() =>
             {
@@ -64,9 +72,12 @@ namespace WindowsPhone
             if (Current != null && Current.mFrame == null) Current.mFrame = frame;
         }
 
+        /// <summary>A new process for the app: its assembly loaded anew, then its App created on the UI thread.</summary>
         private void CreateApp()
         {
             mFrame = null;
+            mClosedReason = null;
+            mApp = new AssemblyLoadContext("app run", true).LoadFromAssemblyPath(mAppPath);
             Type appType = mApp.GetTypes().First(t => typeof(Application).IsAssignableFrom(t));
             try { Activator.CreateInstance(appType); }
             catch (TargetInvocationException e) { throw e.InnerException; }
@@ -95,7 +106,7 @@ namespace WindowsPhone
         {
             Crashed = e;
             mClosedReason = e.GetType().Name == "QuitException" ? "the app quit" : "the app closed on " + e.GetType().Name + ": " + e.Message;
-            Application.Forget();
+            EndRun();
         }
 
         internal void MoveFocus(Control c)
@@ -238,10 +249,13 @@ namespace WindowsPhone
         {
             PhoneApplicationService.Current.RaiseDeactivated();
             mTombstone = mFrame.Leave();
-            mFocused = null;
-            Application.Forget();
-            PhoneApplicationService.Forget();
+            mSerializedState = SavedState.Select(kv => new[] { kv.Key, kv.Value == null ? null : kv.Value.GetType().Assembly == mApp ? kv.Value.GetType().FullName : kv.Value.GetType().AssemblyQualifiedName,
+                JsonSerializer.Serialize(kv.Value, kv.Value == null ? typeof(object) : kv.Value.GetType(), sJson) }).ToList();
+            SavedState.Clear();
+            EndRun();
         }); }
+
+        private static readonly JsonSerializerOptions sJson = new JsonSerializerOptions { IncludeFields = true };
 
         /// <summary>The user comes back: a new App, Activated, the pages are created anew from their URIs.</summary>
         public void Return() { Touch(() =>
@@ -250,6 +264,11 @@ namespace WindowsPhone
             List<Uri> uris = mTombstone;
             mTombstone = null;
             CreateApp();
+            foreach (string[] v in mSerializedState)
+            {
+                System.Type t = v[1] == null ? null : mApp.GetType(v[1]) ?? System.Type.GetType(v[1]);
+                SavedState[v[0]] = t == null ? null : JsonSerializer.Deserialize(v[2], t, sJson);
+            }
             PhoneApplicationService.Current.RaiseActivated();
             foreach (Uri u in uris.Take(uris.Count - 1)) mFrame.BackStack.Add(new Frame.Entry { Uri = u });
             mFrame.Show(uris.Last(), null, NavigationMode.Back);
@@ -266,8 +285,17 @@ namespace WindowsPhone
         {
             if (Application.Current != null && PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseClosing();
             if (mClosedReason == null) mClosedReason = "the app is closed";
+            EndRun();
+        }
+
+        /// <summary>The app's process ends: its queued work and timers are dropped.</summary>
+        private void EndRun()
+        {
+            mFocused = null;
+            mOpenMenu = null;
             Application.Forget();
             PhoneApplicationService.Forget();
+            mUI.Generation++;
         }
 
         // ---------------- the screen ----------------

@@ -1,5 +1,6 @@
 // Stand-in for the Windows Phone 7.1 platform: the UI thread, its dispatcher and DispatcherTimer.
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace System.Windows.Threading
@@ -7,9 +8,13 @@ namespace System.Windows.Threading
     /// <summary>The phone's one UI thread: work queued by BeginInvoke runs on it, in order.</summary>
     public class Dispatcher
     {
-        private readonly BlockingCollection<Action> mQueue = new BlockingCollection<Action>();
+        private readonly BlockingCollection<KeyValuePair<int, Action>> mQueue = new BlockingCollection<KeyValuePair<int, Action>>();
         private readonly Thread mThread;
         private int mBusy;
+
+        /// <summary>Which run of the app the work belongs to: work of an app that has ended is dropped.</summary>
+        internal int Generation;
+        private const int Always = -1;
 
         internal Dispatcher()
         {
@@ -19,10 +24,12 @@ namespace System.Windows.Threading
 
         public bool CheckAccess() { return Thread.CurrentThread == mThread; }
 
-        public void BeginInvoke(Action a)
+        public void BeginInvoke(Action a) { BeginInvoke(a, Generation); }
+
+        internal void BeginInvoke(Action a, int generation)
         {
             Interlocked.Increment(ref mBusy);
-            if (!mQueue.TryAdd(a)) Interlocked.Decrement(ref mBusy);
+            if (!mQueue.TryAdd(new KeyValuePair<int, Action>(generation, a))) Interlocked.Decrement(ref mBusy);
         }
 
         public void BeginInvoke(Delegate d, params object[] args) { BeginInvoke(() => d.DynamicInvoke(args)); }
@@ -35,7 +42,7 @@ namespace System.Windows.Threading
             Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                BeginInvoke(() => { try { result = f(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+                BeginInvoke(() => { try { result = f(); } catch (Exception e) { error = e; } finally { done.Set(); } }, Always);
                 if (!done.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("the UI thread did not answer");
             }
             if (error != null) throw new InvalidOperationException(error.Message, error);
@@ -52,9 +59,9 @@ namespace System.Windows.Threading
         private void Run()
         {
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
-            foreach (Action a in mQueue.GetConsumingEnumerable())
+            foreach (KeyValuePair<int, Action> a in mQueue.GetConsumingEnumerable())
             {
-                try { a(); }
+                try { if (a.Key == Generation || a.Key == Always) a.Value(); }
                 catch (Exception e) { Application.RaiseUnhandled(e); }
                 finally { Interlocked.Decrement(ref mBusy); }
             }
@@ -75,6 +82,7 @@ namespace System.Windows.Threading
     {
         private Timer mTimer;
         private readonly Dispatcher mDispatcher = Deployment.Current.Dispatcher;
+        private readonly int mGeneration = Deployment.Current.Dispatcher.Generation;
         public TimeSpan Interval { get; set; }
         public bool IsEnabled { get { return mTimer != null; } }
         public event EventHandler Tick;
@@ -84,7 +92,7 @@ namespace System.Windows.Threading
             Stop();
             long ms = Math.Max(1, (long)Interval.TotalMilliseconds);
             Timer t = null;
-            t = new Timer(_ => mDispatcher.BeginInvoke(() => { if (mTimer == t && Tick != null) Tick(this, EventArgs.Empty); }), null, ms, ms);
+            t = new Timer(_ => mDispatcher.BeginInvoke(() => { if (mTimer == t && Tick != null) Tick(this, EventArgs.Empty); }, mGeneration), null, ms, ms);
             mTimer = t;
         }
 

@@ -36,13 +36,13 @@ namespace System.Windows.Markup
         internal static void LoadInto(object component, Stream xaml, string source)
         {
             XElement root = XDocument.Load(xaml).Root;
-            Type rootType = ResolveType(root.Name, source);
+            Type rootType = ResolveType(root.Name, source, component.GetType().Assembly);
             if (!rootType.IsInstanceOfType(component))
                 throw new XamlParseException(source + ": the root " + rootType.FullName + " is not a base of " + component.GetType().FullName);
             new Loader(component, source, new List<object>(), true).Fill(component, root);
         }
 
-        internal static Type ResolveType(XName name, string source)
+        internal static Type ResolveType(XName name, string source, Assembly app)
         {
             string ns = name.NamespaceName;
             IEnumerable<string> namespaces;
@@ -50,9 +50,8 @@ namespace System.Windows.Markup
             else if (ns.StartsWith("clr-namespace:")) namespaces = new[] { ns.Substring("clr-namespace:".Length).Split(';')[0] };
             else throw new XamlParseException(source + ": unknown XML namespace " + ns);
             foreach (string n in namespaces)
-                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+                foreach (Assembly a in new[] { typeof(XamlReader).Assembly, app })
                 {
-                    if (a.IsDynamic) continue;
                     Type t = a.GetType(n + "." + name.LocalName);
                     if (t != null && t.IsPublic) return t;
                 }
@@ -65,6 +64,8 @@ namespace System.Windows.Markup
             private readonly string mSource;
             private readonly List<object> mAncestors;
             private readonly bool mRegisterNames;
+
+            private Assembly App { get { return mComponent.GetType().Assembly; } }
 
             public Loader(object component, string source, List<object> ancestors, bool registerNames)
             {
@@ -88,7 +89,7 @@ namespace System.Windows.Markup
 
             private object Create(XElement el)
             {
-                Type t = ResolveType(el.Name, mSource);
+                Type t = ResolveType(el.Name, mSource, App);
                 if (t == typeof(DataTemplate))
                 {
                     XElement body = el.Elements().FirstOrDefault();
@@ -155,7 +156,7 @@ namespace System.Windows.Markup
             {
                 string[] parts = a.Name.LocalName.Split('.');
                 XName ownerName = a.Name.Namespace == XNamespace.None ? XName.Get(parts[0], Presentation) : XName.Get(parts[0], a.Name.NamespaceName);
-                Type owner = ResolveType(ownerName, mSource);
+                Type owner = ResolveType(ownerName, mSource, App);
                 MethodInfo set = owner.GetMethod("Set" + parts[1], BindingFlags.Public | BindingFlags.Static);
                 if (set != null) set.Invoke(null, new[] { obj, Convert(a.Value, set.GetParameters()[1].ParameterType) });
                 else if (obj is DependencyObject) Attached.Set((DependencyObject)obj, a.Name.LocalName, a.Value);
@@ -164,7 +165,7 @@ namespace System.Windows.Markup
             private void PropertyElement(object obj, XElement el)
             {
                 string[] parts = el.Name.LocalName.Split('.');
-                Type owner = ResolveType(el.Name.Namespace + parts[0], mSource);
+                Type owner = ResolveType(el.Name.Namespace + parts[0], mSource, App);
                 List<XElement> children = el.Elements().ToList();
                 if (owner.IsInstanceOfType(obj))
                 {
@@ -176,7 +177,7 @@ namespace System.Windows.Markup
                         foreach (XElement c in children)
                         {
                             XAttribute key = c.Attribute(XName.Get("Key", Xaml));
-                            ((ResourceDictionary)current)[key != null ? key.Value : (object)ResolveType(c.Name, mSource)] = Create(c);
+                            ((ResourceDictionary)current)[key != null ? key.Value : (object)ResolveType(c.Name, mSource, App)] = Create(c);
                         }
                         return;
                     }

@@ -70,9 +70,13 @@ namespace Wellevio.MailService
                     HttpMail_Cancel(sender, new EventHandlersArgs { States = States.Canceled });
                     return;
                 }
-                // 绑定的邮箱：用邮箱登录时即登录帐号，用手机号登录时为注册绑定时保存的邮箱
+                // 绑定的邮箱：用邮箱登录时即登录帐号，用手机号登录时为本机注册绑定时保存的邮箱
                 SysConfig config = (Application.Current as App).mXmlCfg;
                 Utility.WellevioState.BindingMail = Utility.IsValidEmailAddress(mUser) ? mUser : config.GetBindedEmail();
+                if (Utility.WellevioState.BindingMail.Length <= 0)
+                {
+                    e = new EventHandlersArgs { States = States.Failed, ErrCode = ErrCode.ERR_NMMP_CODE_412 };
+                }
             }
             if (e.States == States.Success || e.States == States.Failed)
             {

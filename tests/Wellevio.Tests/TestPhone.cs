@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using WellevioServer;
+using WindowsPhone;
+
+namespace Wellevio.Tests
+{
+    /// <summary>The phone and the server stand-in as the tests use them: one server in the process, reached through
+    /// the proxy setting, with the sample data loaded afresh for each test; the app on a fresh store.</summary>
+    public static class TestPhone
+    {
+        private static Server sServer;
+
+        public static Server Server
+        {
+            get
+            {
+                if (sServer == null)
+                {
+                    sServer = Server.Start(new Model());
+                    WebRequest.DefaultWebProxy = new WebProxy("http://" + sServer.Address);
+                }
+                return sServer;
+            }
+        }
+
+        /// <summary>The server with the sample data, as it was at start.</summary>
+        public static Server FreshServer()
+        {
+            Server.Model = Model.LoadFile(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            Server.Delay = 0;
+            return Server;
+        }
+
+        public static Phone Start() { return Phone.Start(typeof(App).Assembly.Location, true); }
+
+        /// <summary>Starts the app and logs in on the login page.</summary>
+        public static Phone LogIn(string user = "zhangsan@mail.example", string password = "zhang123")
+        {
+            Phone phone = Start();
+            phone.Type("tboxUser", user);
+            phone.Type("tboxPasswd", password);
+            phone.Tap("登录");
+            phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+            return phone;
+        }
+
+        /// <summary>A static property of the running app (its own copy of the assembly).</summary>
+        public static object AppStatic(this Phone phone, string type, string property)
+        {
+            return phone.OnUI(() => phone.App.GetType(type).GetProperty(property, BindingFlags.Public | BindingFlags.Static).GetValue(null));
+        }
+
+        public static object Member(this object o, string name)
+        {
+            return o.GetType().GetProperty(name).GetValue(o);
+        }
+    }
+}
