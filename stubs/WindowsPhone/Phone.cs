@@ -21,6 +21,12 @@ using Microsoft.Phone.Shell;
 
 namespace WindowsPhone
 {
+    /// <summary>A touch the screen cannot take (nothing there, disabled, ...).</summary>
+    public class TouchException : InvalidOperationException
+    {
+        public TouchException(string message) : base(message) { }
+    }
+
     public class Phone
     {
         public static Phone Current { get; private set; }
@@ -81,7 +87,7 @@ namespace WindowsPhone
             Type appType = mApp.GetTypes().First(t => typeof(Application).IsAssignableFrom(t));
             try { Activator.CreateInstance(appType); }
             catch (TargetInvocationException e) { throw e.InnerException; }
-            if (mFrame == null) throw new InvalidOperationException("the app made no PhoneApplicationFrame");
+            if (mFrame == null) throw new TouchException("the app made no PhoneApplicationFrame");
         }
 
         private Uri StartPage()
@@ -151,19 +157,19 @@ namespace WindowsPhone
             if (e is TextBox)
             {
                 TextBox tb = (TextBox)e;
-                if (tb.IsReadOnly) throw new InvalidOperationException(target + " is read-only");
+                if (tb.IsReadOnly) throw new TouchException(target + " is read-only");
                 tb.Text = text;
                 tb.SelectionStart = tb.Text.Length;
             }
             else if (e is PasswordBox) ((PasswordBox)e).Password = text;
-            else throw new InvalidOperationException(target + " is no text box");
+            else throw new TouchException(target + " is no text box");
         }); }
 
         /// <summary>Presses Enter in the focused box (or the named one): KeyUp goes up from it to the page.</summary>
         public void Enter(string target = null) { Touch(() =>
         {
             UIElement e = target != null ? Find(target) : mFocused;
-            if (e == null) throw new InvalidOperationException("nothing has the focus");
+            if (e == null) throw new TouchException("nothing has the focus");
             if (e is Control) MoveFocus((Control)e);
             for (FrameworkElement fe = e as FrameworkElement; fe != null; fe = fe.Parent)
                 if (fe.RaiseKeyUp(Key.Enter)) break;
@@ -184,7 +190,7 @@ namespace WindowsPhone
                 Selector s = (Selector)e;
                 s.SelectedIndex = ItemIndex(s.Containers().Select(c => ScreenText.Text(c)).ToList(), item);
             }
-            else throw new InvalidOperationException(target + " is no list");
+            else throw new TouchException(target + " is no list");
         }); }
 
         /// <summary>Holds a list item: its context menu opens (tap one of its items next).</summary>
@@ -195,7 +201,7 @@ namespace WindowsPhone
             List<UIElement> containers = list.Containers();
             UIElement c = containers[ItemIndex(containers.Select(x => ScreenText.Text(x)).ToList(), item)];
             ContextMenu menu = new[] { c }.Concat(Tree.Descendants(c)).Select(x => ContextMenuService.GetContextMenu(x)).FirstOrDefault(m => m != null);
-            if (menu == null) throw new InvalidOperationException("the item has no context menu");
+            if (menu == null) throw new TouchException("the item has no context menu");
             menu.IsOpen = true;
             menu.RaiseLoaded();
             mOpenMenu = menu;
@@ -215,7 +221,7 @@ namespace WindowsPhone
             foreach (WebBrowser b in Visible(CurrentPage).OfType<WebBrowser>())
                 foreach (KeyValuePair<string, string> l in ScreenText.NotifyLinks(b.Html))
                     if (l.Key == text || l.Value == text) { b.Notify(l.Value); return; }
-            throw new InvalidOperationException("no link " + text + " on the screen");
+            throw new TouchException("no link " + text + " on the screen");
         }); }
 
         /// <summary>Taps an app bar button or menu item by its text.</summary>
@@ -223,11 +229,11 @@ namespace WindowsPhone
         {
             PhoneApplicationPage p = CurrentPage as PhoneApplicationPage;
             IApplicationBar bar = p != null ? p.ApplicationBar : null;
-            if (bar == null || !bar.IsVisible) throw new InvalidOperationException("the page shows no app bar");
+            if (bar == null || !bar.IsVisible) throw new TouchException("the page shows no app bar");
             IEnumerable<object> items = bar.Buttons.Cast<object>().Concat(bar.IsMenuEnabled ? bar.MenuItems.Cast<object>() : new object[0]);
             ApplicationBarMenuItem i = items.OfType<ApplicationBarMenuItem>().FirstOrDefault(x => x.Text == text);
-            if (i == null) throw new InvalidOperationException("no app bar entry " + text);
-            if (!i.IsEnabled) throw new InvalidOperationException(text + " is disabled");
+            if (i == null) throw new TouchException("no app bar entry " + text);
+            if (!i.IsEnabled) throw new TouchException(text + " is disabled");
             i.RaiseClick();
         }); }
 
@@ -260,7 +266,7 @@ namespace WindowsPhone
         /// <summary>The user comes back: a new App, Activated, the pages are created anew from their URIs.</summary>
         public void Return() { Touch(() =>
         {
-            if (mTombstone == null) throw new InvalidOperationException("the app was not left");
+            if (mTombstone == null) throw new TouchException("the app was not left");
             List<Uri> uris = mTombstone;
             mTombstone = null;
             CreateApp();
@@ -369,8 +375,13 @@ namespace WindowsPhone
         {
             Settle();
             lock (mMessages) mMessages.Clear();
-            if (!IsRunning) throw new InvalidOperationException("the app is not running");
-            mUI.Invoke(a);
+            if (!IsRunning) throw new TouchException("the app is not running");
+            mUI.Invoke(() =>
+            {
+                try { a(); }
+                catch (TouchException) { throw; }
+                catch (Exception e) { Application.RaiseUnhandled(e); }
+            });
             Settle();
         }
 
@@ -383,8 +394,8 @@ namespace WindowsPhone
 
         private static void Check(UIElement e, string target)
         {
-            if (e == null) throw new InvalidOperationException("nothing named or showing \"" + target + "\" on the screen");
-            if (e is Control && !((Control)e).IsEnabled) throw new InvalidOperationException(target + " is disabled");
+            if (e == null) throw new TouchException("nothing named or showing \"" + target + "\" on the screen");
+            if (e is Control && !((Control)e).IsEnabled) throw new TouchException(target + " is disabled");
         }
 
         private static int ItemIndex(List<string> texts, string item)
@@ -392,7 +403,7 @@ namespace WindowsPhone
             int i;
             if (int.TryParse(item, out i) && i >= 0 && i < texts.Count) return i;
             i = texts.FindIndex(t => t.Contains(item));
-            if (i < 0) throw new InvalidOperationException("no item " + item);
+            if (i < 0) throw new TouchException("no item " + item);
             return i;
         }
 

@@ -47,6 +47,15 @@ namespace Wellevio.Tests
             return phone;
         }
 
+        /// <summary>Waits until the screen no longer shows the text (e.g. the progress bar).</summary>
+        public static string WaitGone(this Phone phone, string text)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            string screen = phone.Screen();
+            while (screen.Contains(text) && DateTime.Now < end) { System.Threading.Thread.Sleep(50); screen = phone.Screen(); }
+            return screen;
+        }
+
         /// <summary>A static property of the running app (its own copy of the assembly).</summary>
         public static object AppStatic(this Phone phone, string type, string property)
         {

@@ -691,13 +691,13 @@ namespace Wellevio
             if (e.States == States.Success)
             {
                 NewMailUidList = e.Result as List<string>;
-                NewMailUidList.Reverse();
                 if (NewMailUidList != null)
                 {
                     if (CreateMailDB(MailBox.MailList))
                     {
                         _DB.SetDBLastTime(DateTime.Now.ToFileTime().ToString());
                     }
+                    _HttpMail.ReadHeader -= new HttpMailReadHeaderhHandler(mail_ReadHeader);
                     _HttpMail.ReadHeader -= new HttpMailReadHeaderhHandler(newMail_ReadHeader);
                     _HttpMail.ReadHeader += new HttpMailReadHeaderhHandler(newMail_ReadHeader);
                     foreach (string uid in NewMailUidList)
