@@ -11,6 +11,7 @@ namespace Wellevio
             switch (id)
             {
                 case StringResourceID.SID_From:
+                case StringResourceID.SID_FromTxt:
                     {
                         return (@"发件人:");
                     }

@@ -179,7 +179,7 @@ namespace WellevioServer
                         List<Attachment> atts = Array(m, "attachments").Select(a => new Attachment
                         {
                             Name = Str(a, "name"), Type = Str(a, "type") ?? "application/octet-stream", Charset = Str(a, "charset"),
-                            Bytes = Str(a, "base64") != null ? Convert.FromBase64String(Str(a, "base64")) : Encoding.GetEncoding(Str(a, "charset") ?? "UTF-8").GetBytes(Str(a, "text") ?? ""),
+                            Bytes = Str(a, "base64") != null ? Convert.FromBase64String(Str(a, "base64")) : TextBytes(Str(a, "charset") ?? "UTF-8", Str(a, "text") ?? ""),
                             Preview = Str(a, "preview"),
                         }).ToList();
                         Mail mail = model.Deliver(box.Address, Str(m, "from"), Str(m, "to") ?? box.Address, Str(m, "cc"), Str(m, "subject"), Str(m, "type") ?? "text/plain", Str(m, "body"), atts);
@@ -188,6 +188,13 @@ namespace WellevioServer
                 }
             }
             return model;
+        }
+
+        /// <summary>A text attachment's bytes in its charset (UTF-8 and UTF-16 with their byte order mark, as files keep them).</summary>
+        private static byte[] TextBytes(string charset, string text)
+        {
+            Encoding e = Encoding.GetEncoding(charset);
+            return e.GetPreamble().Concat(e.GetBytes(text)).ToArray();
         }
 
         public static Model LoadFile(string path) { return Load(File.ReadAllText(path)); }

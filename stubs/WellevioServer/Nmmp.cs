@@ -196,6 +196,7 @@ namespace WellevioServer
         /// <summary>The server's HTML view of an attachment: its text, or its name.</summary>
         private static string PreviewOf(Attachment a)
         {
+            if (a.Type.StartsWith("text/html")) return Encoding.GetEncoding(a.Charset ?? "UTF-8").GetString(a.Bytes).TrimStart('\uFEFF');
             string inner = a.Type.StartsWith("text/")
                 ? "<pre>" + System.Net.WebUtility.HtmlEncode(Encoding.GetEncoding(a.Charset ?? "UTF-8").GetString(a.Bytes)) + "</pre>"
                 : "<p>" + System.Net.WebUtility.HtmlEncode(a.Name) + " (" + a.Type + ", " + a.Bytes.Length + " bytes)</p>";

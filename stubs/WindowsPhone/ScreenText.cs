@@ -43,8 +43,8 @@ namespace WindowsPhone
                 for (int i = 0; i < items.Count; i++) lines.Add(pad + "  [" + i + "] " + Text(items[i]));
                 return;
             }
-            if (e is TextBlock) { if (((TextBlock)e).Text.Length > 0) lines.Add(pad + ((TextBlock)e).Text); return; }
-            if (e is TextBox) { lines.Add(pad + name + ": [" + ((TextBox)e).Text + "]" + (((TextBox)e).IsReadOnly ? " (read-only)" : "") + off); return; }
+            if (e is TextBlock) { if (((TextBlock)e).Text.Length > 0) lines.Add(pad + Lines(((TextBlock)e).Text, pad)); return; }
+            if (e is TextBox) { lines.Add(pad + name + ": [" + Lines(((TextBox)e).Text, pad) + "]" + (((TextBox)e).IsReadOnly ? " (read-only)" : "") + off); return; }
             if (e is PasswordBox) { lines.Add(pad + name + ": [" + new string('*', ((PasswordBox)e).Password.Length) + "]" + off); return; }
             if (e is ButtonBase || e is ToggleSwitch || e is DatePicker || e is Image || e is ProgressBar)
             {
@@ -63,6 +63,12 @@ namespace WindowsPhone
                 return;
             }
             foreach (UIElement c in Tree.Children(e)) Render(c, depth, lines);
+        }
+
+        /// <summary>A text of several lines, each further line indented under the first.</summary>
+        private static string Lines(string text, string pad)
+        {
+            return text.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\n" + pad + "  ");
         }
 
         /// <summary>What the user reads on an element: a button's content, a switch's header, a text.</summary>

@@ -463,7 +463,11 @@ namespace Wellevio.MailUI
                         string szAttBody = string.Empty;
                         AttatchmentFormat guessFmt = GuessFormat(data);
 
-                        if (guessFmt == AttatchmentFormat.GB ||
+                        if (guessFmt == AttatchmentFormat.GBK)
+                        {
+                            szAttBody = Utility.GBK2Unicode(data);
+                        }
+                        else if (guessFmt == AttatchmentFormat.GB ||
                             guessFmt == AttatchmentFormat.GB2312)
                         {
                             szAttBody = Utility.GB2Unicode(data);
@@ -493,7 +497,11 @@ namespace Wellevio.MailUI
                         string szAttBody = string.Empty;
                         AttatchmentFormat guessFmt = GuessFormat(data);
 
-                        if (guessFmt == AttatchmentFormat.GB ||
+                        if (guessFmt == AttatchmentFormat.GBK)
+                        {
+                            szAttBody = Utility.GBK2Unicode(data);
+                        }
+                        else if (guessFmt == AttatchmentFormat.GB ||
                             guessFmt == AttatchmentFormat.GB2312)
                         {
                             szAttBody = Utility.GB2Unicode(data);
