@@ -120,6 +120,7 @@ namespace Wellevio.Dao
             MboxPagesCfg.Add(MailBox.MailList, new MailboxPage());
             MboxPagesCfg.Add(MailBox.Draft, new MailboxPage());
             MboxPagesCfg.Add(MailBox.Sended, new MailboxPage());
+            MboxPagesCfg.Add(MailBox.Sending, new MailboxPage());
             MboxPagesCfg.Add(MailBox.Deleted, new MailboxPage());
         }
 
@@ -167,6 +168,7 @@ namespace Wellevio.Dao
         private List<Mail> MailList;
         private List<Mail> DraftList;
         private List<Mail> SendedList;
+        private List<Mail> SendingList;
         private List<Mail> DeletedList;
         public string CurAccount { get; set; }
         private MailManager MailService;
@@ -408,6 +410,9 @@ namespace Wellevio.Dao
                 SendedList.Sort();
                 MailPages.RefreshPageCfg(MailBox.Sended, SendedList.Count);
 
+                SendingList = new List<Mail>();
+                LoadMailListFromDB(ref SendingList, MailBox.Sending);
+
                 DeletedList = new List<Mail>();
                 LoadMailListFromDB(ref DeletedList, MailBox.Deleted);
                 DeletedList.Sort();
@@ -448,6 +453,8 @@ namespace Wellevio.Dao
                     }
                 }
 
+                SendingList = g_AllMailDao.SendingList.FindAll(m => m.BelongMailBox == CurAccount);
+
                 DeletedList = new List<Mail>();
                 foreach (Mail m in g_AllMailDao.DeletedList)
                 {
@@ -476,6 +483,9 @@ namespace Wellevio.Dao
                     break;
                 case MailBox.Sended:
                     rtnList = SendedList;
+                    break;
+                case MailBox.Sending:
+                    rtnList = SendingList;
                     break;
                 case MailBox.Deleted:
                     rtnList = DeletedList;

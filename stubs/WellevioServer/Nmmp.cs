@@ -143,11 +143,14 @@ namespace WellevioServer
             Func<string, string> header = n => msg.Element("hdp") == null ? "" :
                 msg.Element("hdp").Elements("dsc").Where(d => (string)d.Attribute("n") == n).Select(d => d.Value).FirstOrDefault() ?? "";
             List<Attachment> attachments = new List<Attachment>();
+            string body = msg.Element("bd") == null ? "" : msg.Element("bd").Value;
             if (op.Name.LocalName == "forward")
             {
                 Mail original = Model.FindMail(s.User, MidOf((string)op.Attribute("mid")));
                 if (original == null) return Error(id, 620);
                 attachments.AddRange(original.Attachments);
+                string text = original.ContentType.Contains("html") ? System.Net.WebUtility.HtmlDecode(Regex.Replace(original.Body, "<[^>]*>", "")) : original.Body;
+                body += "\r\n\r\n----- 原始邮件 -----\r\nFrom: " + original.From + "\r\nSubject: " + original.Subject + "\r\n\r\n" + text;
             }
             if (msg.Element("amp") != null)
                 foreach (XElement fl in msg.Element("amp").Elements("fl"))
@@ -158,7 +161,6 @@ namespace WellevioServer
             List<string> to = Addresses(header("To") + "," + header("CC") + "," + header("Bcc"));
             if (to.Count == 0) return Error(id, 601);
             string from = Addresses(header("From")).FirstOrDefault() ?? s.User.Address;
-            string body = msg.Element("bd") == null ? "" : msg.Element("bd").Value;
             foreach (string address in to)
             {
                 Mailbox box = Model.FindMailbox(address);

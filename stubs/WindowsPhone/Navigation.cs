@@ -112,6 +112,7 @@ namespace System.Windows.Controls
                 old.RaiseUnloaded();
                 if (mode == NavigationMode.New) BackStack.Add(new Entry { Uri = CurrentSource, Page = old });
             }
+            if (WindowsPhone.Phone.Current != null) WindowsPhone.Phone.Current.PageLeft();
             page.NavigationService = mService;
             page.NavigationContext = new NavigationContext(ParseQuery(uri));
             Content = page;

@@ -115,6 +115,13 @@ namespace WindowsPhone
             EndRun();
         }
 
+        /// <summary>The page the focus was on has gone: Silverlight raises no LostFocus for it.</summary>
+        internal void PageLeft()
+        {
+            mFocused = null;
+            mOpenMenu = null;
+        }
+
         internal void MoveFocus(Control c)
         {
             if (mFocused == c) return;

@@ -452,6 +452,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs args = new EventHandlersArgs();
                     args.States = States.Failed;
+                    args.ErrCode = ErrCode.ERR_POST_HTTPREQ;
                     this.Send(null, args);
                 }                    
             }
