@@ -24,7 +24,7 @@ namespace WindowsPhone
     /// <summary>A touch the screen cannot take (nothing there, disabled, ...).</summary>
     public class TouchException : InvalidOperationException
     {
-        public TouchException(string message) : base(message) { }
+        public TouchException(string message, Exception inner = null) : base(message, inner) { }
     }
 
     public class Phone
@@ -382,7 +382,7 @@ namespace WindowsPhone
         {
             Settle();
             lock (mMessages) mMessages.Clear();
-            if (!IsRunning) throw new TouchException("the app is not running");
+            if (!IsRunning) throw new TouchException(mTombstone != null ? "the app is away" : "the app is not running (" + mClosedReason + ")", Crashed);
             mUI.Invoke(() =>
             {
                 try { a(); }

@@ -28,6 +28,7 @@ namespace Wellevio.Tests
             Assert.Contains("[0] 周五的会 zhangsan@mail.example", phone.WaitFor("已发送 (1)"));
 
             phone = TestPhone.LogIn("lisi@mail.example", "li123456");
+            phone.WaitFor("周五的会");
             phone.Pick("tUnReadList", "周五的会");
             string screen = phone.WaitFor("改到下午三点。");
             Assert.Contains("发件人:zhangsan@mail.example", screen);
@@ -38,6 +39,7 @@ namespace Wellevio.Tests
         {
             TestPhone.FreshServer();
             Phone phone = TestPhone.LogIn();
+            phone.WaitFor("会议纪要");
             phone.Pick("tUnReadList", "会议纪要");
             phone.WaitFor("纪要.txt");
             phone.Bar("转发");
@@ -49,6 +51,7 @@ namespace Wellevio.Tests
             phone.WaitFor("*** message: 发送成功");
 
             phone = TestPhone.LogIn("lisi@mail.example", "li123456");
+            phone.WaitFor("转发:会议纪要");
             phone.Pick("tUnReadList", "转发:会议纪要");
             screen = phone.WaitFor("纪要.txt");
             Assert.Contains("附件:纪要.txt,notes.txt,chart.png,report.html", screen);
