@@ -123,15 +123,44 @@ namespace Wellevio.Dao
                 }
             }
 
+            WriteAccountList(newList);
+        }
+
+        /// <summary>
+        /// 保存一个帐户（替换同名帐户，或加在最后）
+        /// </summary>
+        public bool SaveAccountDB(MailAccount account)
+        {
+            if (account == null)
+            {
+                return false;
+            }
+            List<MailAccount> list = new List<MailAccount>();
+            LoadAccountListFromDB(ref list);
+            int index = list.FindIndex(a => a.Urs == account.Urs);
+            if (index >= 0)
+            {
+                list[index] = account;
+            }
+            else
+            {
+                list.Add(account);
+            }
+            return WriteAccountList(list);
+        }
+
+        private bool WriteAccountList(List<MailAccount> list)
+        {
             _DB.DestroyDB(GetAccountDBName());
             if (!OpenAccountDB())
             {
-                return;
+                return false;
             }
-            foreach (MailAccount account in newList)
+            foreach (MailAccount account in list)
             {
                 _DB.Insert(GetDBRowOfAccount(account));
             }
+            return true;
         }
 
         /// <summary>

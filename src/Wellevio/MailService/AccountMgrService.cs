@@ -336,6 +336,7 @@ namespace Wellevio.MailService
         public void AddMailAccount(MailAccount newAccount)
         {
             mMailAccount = newAccount;
+            mCurUrs = newAccount.Urs;
             string uriString = string.Format("http://{0}/{1}{2}",
                                  ServerIP, MAILACTION_URI, JSessionId);
             HttpWebRequest req = WebRequest.Create(new Uri(uriString)) as HttpWebRequest;
@@ -454,6 +455,7 @@ namespace Wellevio.MailService
         public void UpdateMailAccount(MailAccount newAccount)
         {
             mMailAccount = newAccount;
+            mCurUrs = newAccount.Urs;
             string uriString = string.Format("http://{0}/{1}{2}",
                                  ServerIP, MAILACTION_URI, JSessionId);
             HttpWebRequest req = WebRequest.Create(new Uri(uriString)) as HttpWebRequest;
