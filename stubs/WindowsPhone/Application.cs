@@ -115,12 +115,21 @@ namespace System.Windows
             WebRequest.RegisterPrefix("http://", new SilverlightHttp());
         }
 
+        private static readonly System.Collections.Generic.List<HttpWebRequest> sPending = new System.Collections.Generic.List<HttpWebRequest>();
+
         public WebRequest Create(Uri uri)
         {
             HttpWebRequest r = WebRequest.CreateHttp(uri);
 #pragma warning restore SYSLIB0014
             r.AllowReadStreamBuffering = true;
+            lock (sPending) { sPending.RemoveAll(p => p.HaveResponse); sPending.Add(r); }
             return r;
+        }
+
+        /// <summary>The app's process ends: its requests end with it.</summary>
+        public static void AbortAll()
+        {
+            lock (sPending) { foreach (HttpWebRequest r in sPending) r.Abort(); sPending.Clear(); }
         }
     }
 }

@@ -293,7 +293,7 @@ namespace System.Windows.Controls
         public IEnumerable ItemsSource
         {
             get { return mItemsSource; }
-            set { mItemsSource = value; mContainers.Clear(); OnItemsSourceChanged(); }
+            set { if (value == mItemsSource) return; mItemsSource = value; mContainers.Clear(); OnItemsSourceChanged(); }
         }
 
         internal virtual void OnItemsSourceChanged() { }

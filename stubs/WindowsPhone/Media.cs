@@ -125,12 +125,14 @@ namespace System.Windows.Media.Imaging
         public int[] Pixels { get; private set; }
     }
 
-    /// <summary>Microsoft.Phone's JPEG helpers. The stand-in keeps the picture's own bytes (or writes a blank picture of that size).</summary>
+    /// <summary>Microsoft.Phone's JPEG helpers. The stand-in keeps the picture's own bytes when its size is kept; scaled, it
+    /// writes a blank picture of the new size (the stand-in camera's photos are blank).</summary>
     public static class Extensions
     {
         public static void SaveJpeg(this WriteableBitmap bitmap, Stream targetStream, int targetWidth, int targetHeight, int orientation, int quality)
         {
-            byte[] data = bitmap.Data ?? WindowsPhone.BlankPicture.Png(targetWidth, targetHeight);
+            byte[] data = bitmap.Data != null && bitmap.PixelWidth == targetWidth && bitmap.PixelHeight == targetHeight
+                ? bitmap.Data : WindowsPhone.BlankPicture.Png(targetWidth, targetHeight);
             targetStream.Write(data, 0, data.Length);
         }
 

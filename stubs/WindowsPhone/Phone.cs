@@ -84,6 +84,7 @@ namespace WindowsPhone
             mFrame = null;
             mClosedReason = null;
             mApp = new AssemblyLoadContext("app run", true).LoadFromAssemblyPath(mAppPath);
+            Dispatcher.CurrentApp = mApp;
             Type appType = mApp.GetTypes().First(t => typeof(Application).IsAssignableFrom(t));
             try { Activator.CreateInstance(appType); }
             catch (TargetInvocationException e) { throw e.InnerException; }
@@ -194,7 +195,9 @@ namespace WindowsPhone
             }
             else if (e is Selector)
             {
-                Selector s = (Selector)e;
+                // lists of the same name (one in each item of an outer list): the one that has the item
+                Selector s = Visible(CurrentPage).OfType<Selector>().Where(x => x.Name == ((Selector)e).Name)
+                    .FirstOrDefault(x => HasItem(x, item)) ?? (Selector)e;
                 s.SelectedIndex = ItemIndex(s.Containers().Select(c => ScreenText.Text(c)).ToList(), item);
             }
             else throw new TouchException(target + " is no list");
@@ -309,6 +312,7 @@ namespace WindowsPhone
             Application.Forget();
             PhoneApplicationService.Forget();
             mUI.Generation++;
+            SilverlightHttp.AbortAll();
         }
 
         // ---------------- the screen ----------------
@@ -403,6 +407,12 @@ namespace WindowsPhone
         {
             if (e == null) throw new TouchException("nothing named or showing \"" + target + "\" on the screen");
             if (e is Control && !((Control)e).IsEnabled) throw new TouchException(target + " is disabled");
+        }
+
+        private static bool HasItem(Selector s, string item)
+        {
+            try { ItemIndex(s.Containers().Select(c => ScreenText.Text(c)).ToList(), item); return true; }
+            catch (TouchException) { return false; }
         }
 
         private static int ItemIndex(List<string> texts, string item)

@@ -24,7 +24,16 @@ namespace System.Windows.Threading
 
         public bool CheckAccess() { return Thread.CurrentThread == mThread; }
 
-        public void BeginInvoke(Action a) { BeginInvoke(a, Generation); }
+        public void BeginInvoke(Action a) { BeginInvoke(a, Stale(a) ? -2 : Generation); }
+
+        /// <summary>The app assembly of the run now going: work whose code is of an ended run is dropped.</summary>
+        internal static System.Reflection.Assembly CurrentApp;
+
+        internal static bool Stale(Delegate d)
+        {
+            System.Reflection.Assembly a = d.Method.Module.Assembly;
+            return CurrentApp != null && a != CurrentApp && System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(a) != System.Runtime.Loader.AssemblyLoadContext.Default;
+        }
 
         internal void BeginInvoke(Action a, int generation)
         {
@@ -72,7 +81,7 @@ namespace System.Windows.Threading
     {
         private readonly Dispatcher mDispatcher;
         public DispatcherSynchronizationContext(Dispatcher d) { mDispatcher = d; }
-        public override void Post(SendOrPostCallback d, object state) { mDispatcher.BeginInvoke(() => d(state)); }
+        public override void Post(SendOrPostCallback d, object state) { mDispatcher.BeginInvoke(() => d(state), Dispatcher.Stale(d) ? -2 : mDispatcher.Generation); }
         public override void Send(SendOrPostCallback d, object state) { mDispatcher.Invoke(() => d(state)); }
         public override SynchronizationContext CreateCopy() { return this; }
     }

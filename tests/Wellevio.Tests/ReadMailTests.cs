@@ -73,7 +73,7 @@ namespace Wellevio.Tests
                 Assert.StartsWith("[/MailUI/MailAttachmenetViewer.xaml?", screen);
                 Assert.Contains(c[1] == "预览文件" ? "Action=preview" : "Action=download", screen);
                 phone.Back();
-                phone.WaitFor("[/MailUI/NewReadMail.xaml");
+                phone.WaitFor("{link 纪要.txt}");
             }
             phone.Back();
             phone.Pick("tUnReadList", "项目进度");

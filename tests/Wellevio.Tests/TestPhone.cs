@@ -36,7 +36,7 @@ namespace Wellevio.Tests
 
         public static Phone Start() { return Phone.Start(typeof(App).Assembly.Location, true); }
 
-        /// <summary>Starts the app and logs in on the login page.</summary>
+        /// <summary>Starts the app and logs in on the login page; returns when the mail page has got the mail.</summary>
         public static Phone LogIn(string user = "zhangsan@mail.example", string password = "zhang123")
         {
             Phone phone = Start();
@@ -44,6 +44,7 @@ namespace Wellevio.Tests
             phone.Type("tboxPasswd", password);
             phone.Tap("登录");
             phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+            phone.WaitGone("[progress]");
             return phone;
         }
 
