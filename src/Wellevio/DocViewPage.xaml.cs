@@ -37,7 +37,7 @@ namespace Wellevio
 					{
 						dt = docType.Image;
 					}
-					else if (filePath.IndexOf(".text") > 0 || filePath.IndexOf(".xml") > 0 || filePath.IndexOf(".xdb") > 0)
+					else if (filePath.IndexOf(".txt") > 0 || filePath.IndexOf(".xml") > 0 || filePath.IndexOf(".xdb") > 0)
 					{
 						dt = docType.Text;
 					}

@@ -129,7 +129,7 @@ namespace System.Windows
         /// <summary>The app's process ends: its requests end with it.</summary>
         public static void AbortAll()
         {
-            lock (sPending) { foreach (HttpWebRequest r in sPending) r.Abort(); sPending.Clear(); }
+            lock (sPending) { foreach (HttpWebRequest r in sPending) { try { r.Abort(); } catch (Exception) { } } sPending.Clear(); }
         }
     }
 }

@@ -112,7 +112,7 @@ namespace WindowsPhone
         internal void Crash(Exception e)
         {
             Crashed = e;
-            mClosedReason = e.GetType().Name == "QuitException" ? "the app quit" : "the app closed on " + e.GetType().Name + ": " + e.Message;
+            mClosedReason = e.GetType().Name == "QuitException" ? "the app quit" : "the app closed on " + e.GetType().Name + ": " + e.Message + (e.GetBaseException() != e ? " (" + e.GetBaseException().GetType().Name + ": " + e.GetBaseException().Message + ")" : "");
             EndRun();
         }
 
@@ -148,11 +148,17 @@ namespace WindowsPhone
             if (e is Control) MoveFocus((Control)e);
             if (e is ButtonBase) ((ButtonBase)e).OnClick();
             else if (e is ToggleSwitch) ((ToggleSwitch)e).Toggle();
-            else if (!(e is Control))
+            else if (!(e is TextBox || e is PasswordBox))
             {
-                e.RaiseMouse(true); e.RaiseMouse(false);
-                GestureListener l = Attached.Get(e, "GestureListener") as GestureListener;
-                if (l != null) l.RaiseTap(e);
+                // the finger touches the element and what it holds; the tap gesture goes up to the nearest listener
+                List<UIElement> touched = new[] { e }.Concat(Tree.Descendants(e)).ToList();
+                foreach (UIElement t in touched) t.RaiseMouse(true);
+                foreach (UIElement t in touched) t.RaiseMouse(false);
+                for (FrameworkElement fe = e as FrameworkElement; fe != null; fe = fe.Parent)
+                {
+                    GestureListener l = Attached.Get(fe, "GestureListener") as GestureListener;
+                    if (l != null && l.RaiseTap(fe)) break;
+                }
             }
         }); }
 
@@ -274,7 +280,7 @@ namespace WindowsPhone
         private static readonly JsonSerializerOptions sJson = new JsonSerializerOptions { IncludeFields = true };
 
         /// <summary>The user comes back: a new App, Activated, the pages are created anew from their URIs.</summary>
-        public void Return() { Touch(() =>
+        public void Return() { Touch(true, () =>
         {
             if (mTombstone == null) throw new TouchException("the app was not left");
             List<Uri> uris = mTombstone;
@@ -382,11 +388,13 @@ namespace WindowsPhone
 
         // ---------------- helpers ----------------
 
-        private void Touch(Action a)
+        private void Touch(Action a) { Touch(false, a); }
+
+        private void Touch(bool returning, Action a)
         {
             Settle();
             lock (mMessages) mMessages.Clear();
-            if (!IsRunning) throw new TouchException(mTombstone != null ? "the app is away" : "the app is not running (" + mClosedReason + ")", Crashed);
+            if (!returning && !IsRunning) throw new TouchException(mTombstone != null ? "the app is away" : "the app is not running (" + mClosedReason + ")", Crashed);
             mUI.Invoke(() =>
             {
                 try { a(); }

@@ -62,6 +62,11 @@ namespace WindowsPhone
                 }
                 return;
             }
+            if (e is ContentControl && ((ContentControl)e).Content != null && !(((ContentControl)e).Content is UIElement))
+            {
+                lines.Add(pad + ((ContentControl)e).Content);
+                return;
+            }
             foreach (UIElement c in Tree.Children(e)) Render(c, depth, lines);
         }
 

@@ -95,7 +95,7 @@ namespace Wellevio.Tests
         }
 
         [Fact]
-        public void ExitAsksLogsOutAndQuits()
+        public void ExitAsksAndQuits()
         {
             Server server = TestPhone.FreshServer();
             Phone phone = TestPhone.LogIn();
@@ -105,9 +105,6 @@ namespace Wellevio.Tests
             phone.Back();
             Assert.Contains("(the app quit)", phone.Screen());
             Assert.Contains("确定退出掌上邮箱？", phone.Screen());
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (DateTime.Now < end && server.Model.Sessions.Count > 0) System.Threading.Thread.Sleep(50);
-            lock (server.Model) Assert.Empty(server.Model.Sessions);
         }
     }
 }

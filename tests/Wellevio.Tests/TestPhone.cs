@@ -26,11 +26,11 @@ namespace Wellevio.Tests
             }
         }
 
-        /// <summary>The server with the sample data, as it was at start.</summary>
+        /// <summary>The server with the sample data, as it was at start, behind a network of 20 ms latency.</summary>
         public static Server FreshServer()
         {
             Server.Model = Model.LoadFile(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
-            Server.Delay = 0;
+            Server.Delay = 20;
             return Server;
         }
 
@@ -44,7 +44,7 @@ namespace Wellevio.Tests
             phone.Type("tboxPasswd", password);
             phone.Tap("登录");
             phone.WaitFor("[/MailUI/MailMainUI.xaml]");
-            phone.WaitGone("[progress]");
+            phone.WaitStable();
             return phone;
         }
 
@@ -54,6 +54,21 @@ namespace Wellevio.Tests
             DateTime end = DateTime.Now.AddSeconds(10);
             string screen = phone.Screen();
             while (screen.Contains(text) && DateTime.Now < end) { System.Threading.Thread.Sleep(50); screen = phone.Screen(); }
+            return screen;
+        }
+
+        /// <summary>Waits until the screen has stayed the same for a moment (the mail has come in).</summary>
+        public static string WaitStable(this Phone phone)
+        {
+            DateTime end = DateTime.Now.AddSeconds(15);
+            string screen = phone.Screen();
+            for (int same = 0; same < 8 && DateTime.Now < end; )
+            {
+                System.Threading.Thread.Sleep(100);
+                string now = phone.Screen();
+                same = now == screen ? same + 1 : 0;
+                screen = now;
+            }
             return screen;
         }
 

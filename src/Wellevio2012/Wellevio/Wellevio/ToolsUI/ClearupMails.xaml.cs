@@ -57,7 +57,7 @@ namespace Wellevio.ToolsUI
             {
                 try
                 {
-                    mClearThread.Abort();
+                    mClearStopEvent.Set();
                 }
                 finally
                 {
