@@ -61,7 +61,6 @@ namespace System.Windows.Controls
     {
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
-        public string Title { get; set; }
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
         protected virtual void OnNavigatingFrom(NavigatingCancelEventArgs e) { }
@@ -117,7 +116,6 @@ namespace System.Windows.Controls
         private UIElement mChild;
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
         public UIElement Child { get { return mChild; } set { mChild = value; Adopt(this, value); } }
         internal override IEnumerable<UIElement> LogicalChildren { get { if (mChild != null) yield return mChild; } }
     }
@@ -346,8 +344,6 @@ namespace System.Windows.Controls
     public class ProgressBar : Control
     {
         public bool IsIndeterminate { get; set; }
-        public double Value { get; set; }
-        public double Maximum { get; set; } = 100;
     }
 
     public class CheckBox : ToggleButton { }

@@ -35,7 +35,6 @@ namespace System.Windows
     public class DependencyObject
     {
         public Dispatcher Dispatcher { get { return Deployment.Current.UIDispatcher; } }
-        public bool CheckAccess() { return Dispatcher.CheckAccess(); }
     }
 
     public class UIElement : DependencyObject

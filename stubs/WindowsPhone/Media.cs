@@ -35,7 +35,6 @@ namespace System.Windows.Media
         public static Color Gray { get { return Color.FromArgb(0xFF, 0x80, 0x80, 0x80); } }
         public static Color Red { get { return Color.FromArgb(0xFF, 0xFF, 0, 0); } }
         public static Color Green { get { return Color.FromArgb(0xFF, 0, 0x80, 0); } }
-        public static Color Blue { get { return Color.FromArgb(0xFF, 0, 0, 0xFF); } }
         public static Color Transparent { get { return Color.FromArgb(0, 0xFF, 0xFF, 0xFF); } }
     }
 

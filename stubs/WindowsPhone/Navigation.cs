@@ -47,8 +47,6 @@ namespace System.Windows.Navigation
         internal NavigationService(Frame frame) { mFrame = frame; }
         public bool Navigate(Uri source) { return mFrame.Navigate(source); }
         public void GoBack() { mFrame.GoBack(); }
-        public bool CanGoBack { get { return mFrame.CanGoBack; } }
-        public Uri CurrentSource { get { return mFrame.CurrentSource; } }
     }
 }
 
@@ -68,7 +66,6 @@ namespace System.Windows.Controls
         public event NavigatedEventHandler Navigated;
         public event NavigationFailedEventHandler NavigationFailed;
         public Uri CurrentSource { get; private set; }
-        public Uri Source { get { return CurrentSource; } set { Navigate(value); } }
         public bool CanGoBack { get { return BackStack.Count > 0; } }
 
         public bool Navigate(Uri source)

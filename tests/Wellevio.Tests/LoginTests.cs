@@ -45,11 +45,7 @@ namespace Wellevio.Tests
             phone.Type("tboxUser", "zhangsan@mail.example");
             phone.Tap("登录");
             phone.WaitFor("[/MailUI/MailMainUI.xaml]");
-            phone = Phone.Start(typeof(App).Assembly.Location);
-            phone.Type("tboxUser", "13800000001");
-            phone.Type("tboxPasswd", "zhang123");
-            phone.Tap("登录");
-            phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+            phone = TestPhone.LogIn("13800000001", "zhang123", false);
             Assert.Equal("zhangsan@mail.example", phone.AppStatic("Wellevio.Utility", "WellevioState").Member("BindingMail"));
         }
 

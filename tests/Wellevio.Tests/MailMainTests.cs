@@ -59,10 +59,7 @@ namespace Wellevio.Tests
             phone.Pick("tMBoxPivot", "已删除");
             Assert.Contains("[0] 周末聚餐", phone.WaitFor("已删除 (1)"));
 
-            phone = Phone.Start(typeof(App).Assembly.Location);
-            phone.Type("tboxPasswd", "zhang123");
-            phone.Tap("登录");
-            phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+            phone = TestPhone.LogIn(fresh: false);
             phone.Pick("tMBoxPivot", "已删除");
             Assert.Contains("收件箱 (4)", phone.WaitFor("已删除 (1)"));
             phone.Hold("tDeletedList", "周末聚餐");

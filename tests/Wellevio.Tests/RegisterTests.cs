@@ -70,7 +70,7 @@ namespace Wellevio.Tests
             Server server = TestPhone.FreshServer();
             Phone p = Verify(server, "自动创建帐号", "13600000003");
             LandsLoggedIn(p, "13600000003@163.com");
-            p = Phone.Start(typeof(App).Assembly.Location);
+            p = TestPhone.Start(false);
             LandsLoggedIn(p, "13600000003@163.com");
         }
 

@@ -11,7 +11,7 @@ namespace Wellevio.Tests
         [Fact]
         public void TheAppStartsOnTheLoginPage()
         {
-            Phone phone = Phone.Start(typeof(App).Assembly.Location, true);
+            Phone phone = TestPhone.Start();
             string screen = phone.Screen();
             Assert.StartsWith("[/MainPage.xaml]", screen);
             Assert.Contains("tboxUser: []", screen);
@@ -23,7 +23,7 @@ namespace Wellevio.Tests
         [Fact]
         public void TheLoginPageRefusesAnAccountThatIsNeitherAMobileNumberNorAnEmail()
         {
-            Phone phone = Phone.Start(typeof(App).Assembly.Location, true);
+            Phone phone = TestPhone.Start();
             phone.Type("tboxUser", "abc");
             phone.Type("tboxPasswd", "secret");
             phone.Tap("登录");

@@ -34,12 +34,13 @@ namespace Wellevio.Tests
             return Server;
         }
 
-        public static Phone Start() { return Phone.Start(typeof(App).Assembly.Location, true); }
+        /// <summary>Starts the app, on a fresh store (a newly installed app) unless told otherwise.</summary>
+        public static Phone Start(bool fresh = true) { return Phone.Start(typeof(App).Assembly.Location, fresh); }
 
         /// <summary>Starts the app and logs in on the login page; returns when the mail page has got the mail.</summary>
-        public static Phone LogIn(string user = "zhangsan@mail.example", string password = "zhang123")
+        public static Phone LogIn(string user = "zhangsan@mail.example", string password = "zhang123", bool fresh = true)
         {
-            Phone phone = Start();
+            Phone phone = Start(fresh);
             phone.Type("tboxUser", user);
             phone.Type("tboxPasswd", password);
             phone.Tap("登录");

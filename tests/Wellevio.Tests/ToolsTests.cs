@@ -19,11 +19,7 @@ namespace Wellevio.Tests
         {
             Server server = TestPhone.FreshServer();
             AddMails(server, 8);
-            Phone phone = TestPhone.Start();
-            phone.Type("tboxUser", "zhangsan@mail.example");
-            phone.Type("tboxPasswd", "zhang123");
-            phone.Tap("登录");
-            phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+            Phone phone = TestPhone.LogIn();
             phone.Bar("设置");
             phone.WaitFor("[/ToolsUI/SettingPivot.xaml]");
             Assert.Contains("picker tRecvNumCombo: 10封 | [25封] | 50封 | 全部", phone.Screen());
@@ -37,14 +33,12 @@ namespace Wellevio.Tests
             string screen = phone.WaitFor("收件箱 (13)");
             Assert.Contains("list tAllNumList: 13 item(s)", screen);
 
-            phone = Phone.Start(typeof(App).Assembly.Location);
+            phone = TestPhone.Start(false);
             screen = phone.Screen();
             Assert.Contains("tboxUser: [zhangsan@mail.example]", screen);
             Assert.Contains("tboxPasswd: []", screen);
 
-            phone.Type("tboxPasswd", "zhang123");
-            phone.Tap("登录");
-            phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+            phone = TestPhone.LogIn(fresh: false);
             phone.Bar("设置");
             screen = phone.WaitFor("[/ToolsUI/SettingPivot.xaml]");
             Assert.Contains("picker tRecvNumCombo: [10封] | 25封 | 50封 | 全部", screen);
@@ -63,11 +57,7 @@ namespace Wellevio.Tests
             phone.Back();
             phone.Back();
             Assert.Contains("(the app quit)", phone.Screen());
-            phone = Phone.Start(typeof(App).Assembly.Location);
-            phone.Type("tboxUser", "zhangsan@mail.example");
-            phone.Type("tboxPasswd", "zhang123");
-            phone.Tap("登录");
-            phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+            phone = TestPhone.LogIn(fresh: false);
             phone.Pick("tMBoxPivot", "收件箱");
             string screen = phone.WaitFor("收件箱 (11)");
             Assert.Contains("收件箱 (11)", phone.WaitStable());
