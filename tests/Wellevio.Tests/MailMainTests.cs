@@ -31,7 +31,7 @@ namespace Wellevio.Tests
             screen = phone.WaitFor("收件箱 (7)");
             Assert.Equal(1, Count(screen, "新的一封"));
             phone.Bar("收新邮件");
-            screen = phone.WaitGone("[progress]");
+            screen = phone.WaitStable();
             Assert.Equal(1, Count(screen, "代收的新邮件"));
 
             phone.Pick("tSelectAccount", "zhaoliu@pop.example");

@@ -49,15 +49,6 @@ namespace Wellevio.Tests
             return phone;
         }
 
-        /// <summary>Waits until the screen no longer shows the text (e.g. the progress bar).</summary>
-        public static string WaitGone(this Phone phone, string text)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            string screen = phone.Screen();
-            while (screen.Contains(text) && DateTime.Now < end) { System.Threading.Thread.Sleep(50); screen = phone.Screen(); }
-            return screen;
-        }
-
         /// <summary>Waits until the screen has stayed the same for a moment (the mail has come in).</summary>
         public static string WaitStable(this Phone phone)
         {
