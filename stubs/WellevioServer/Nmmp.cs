@@ -229,6 +229,8 @@ namespace WellevioServer
                 if (t == "crPOP" && collected) return Error(id, 1000);
                 if (t == "upPOP" && !collected) return Error(id, 670);
                 if (t == "crPOP") s.User.PopAccounts.Add(target.Address);
+                // collection starts (create, enable again) by fetching the mailbox: its inbox mails arrive now
+                if (t == "crPOP") foreach (Mail m in Model.Mails.Where(m => m.Mailbox == target.Address && m.Folder == Model.Inbox)) m.Arrived = DateTime.Now;
                 return Ok(id);
             }
             if (t == "delPOP" || t == "syncPOP")

@@ -46,6 +46,10 @@ namespace Wellevio.Tests
             Assert.True(Collects(server, "sunqi@pop.example"));
             phone.Back();
             Assert.Contains("picker tSelectAccount: [所有邮件] | zhangsan@mail.example | zhaoliu@pop.example | 孙七", phone.WaitFor("[/MailUI/MailMainUI.xaml]"));
+            phone.Bar("收新邮件");
+            phone.WaitFor("孙七的旧邮件");
+            phone.Pick("tSelectAccount", "孙七");
+            Assert.Contains("孙七的旧邮件 孙七的同事 <colleague@pop.example>", phone.WaitFor("收件箱 (1)"));
         }
 
         [Fact]

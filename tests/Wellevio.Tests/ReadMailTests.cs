@@ -47,6 +47,15 @@ namespace Wellevio.Tests
             Assert.Contains("edSubject: [Hello from Alice]", screen);
             Assert.Contains("以下是原邮件引文", screen);
             Assert.Contains("发件人:Alice Smith", screen);
+
+            phone.Back();
+            phone.Back();
+            phone.Pick("tUnReadList", "项目进度");
+            Assert.Contains("  发送至:zhangsan@mail.example\n  抄送至:wangwu@mail.example\n", phone.WaitFor("进度正常"));
+            phone.Bar("回复所有");
+            screen = phone.WaitFor("type=replyAll");
+            Assert.Contains("edTo: [李四 <lisi@mail.example>]", screen);
+            Assert.Contains("抄送:\nedCc: [wangwu@mail.example]", screen);
         }
 
         [Fact]

@@ -1064,6 +1064,10 @@ namespace Wellevio.MailService
                     {
                         mail.To = item.Value;
                     }
+                    else if (item.Attribute("n").Value == "CC")
+                    {
+                        mail.CC = item.Value;
+                    }
                 }
 
                 mail.UID = bodyUrl+ "$$" + Utility.TrimAngleBracket(mail.From) + "$$" + Utility.TrimAngleBracket(mail.To)+"$$"+Utility.TrimAngleBracket(mail.BelongMailBox);
