@@ -119,6 +119,9 @@ namespace WellevioServer
             return boxes;
         }
 
+        /// <summary>The mails in a mailbox's inbox.</summary>
+        public IEnumerable<Mail> InboxOf(string address) { return Mails.Where(m => m.Mailbox == address && m.Folder == Inbox); }
+
         public Mail FindMail(Mailbox user, string mid)
         {
             List<Mailbox> boxes = BoxesOf(user);

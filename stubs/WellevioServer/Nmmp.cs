@@ -87,7 +87,7 @@ namespace WellevioServer
             XElement reply = Ok(id);
             foreach (Mailbox box in Model.BoxesOf(s.User))
             {
-                IEnumerable<Mail> mails = Model.Mails.Where(m => m.Mailbox == box.Address && m.Folder == Model.Inbox).OrderByDescending(m => m.Date);
+                IEnumerable<Mail> mails = Model.InboxOf(box.Address).OrderByDescending(m => m.Date);
                 if (prd != null) mails = mails.Where(m => m.Arrived >= start && !s.Reported.Contains(m.Mid));
                 if (limit >= 0) mails = mails.Take(limit);
                 XElement group = new XElement("it", new XAttribute("v", box.Address));
@@ -228,9 +228,12 @@ namespace WellevioServer
                 if ((string)it.Element("p") != target.Password) return Error(id, 1005);
                 if (t == "crPOP" && collected) return Error(id, 1000);
                 if (t == "upPOP" && !collected) return Error(id, 670);
-                if (t == "crPOP") s.User.PopAccounts.Add(target.Address);
-                // collection starts (create, enable again) by fetching the mailbox: its inbox mails arrive now
-                if (t == "crPOP") foreach (Mail m in Model.Mails.Where(m => m.Mailbox == target.Address && m.Folder == Model.Inbox)) m.Arrived = DateTime.Now;
+                if (t == "crPOP")
+                {
+                    s.User.PopAccounts.Add(target.Address);
+                    // collection starts (create, enable again) by fetching the mailbox: its inbox mails arrive now
+                    foreach (Mail m in Model.InboxOf(target.Address)) m.Arrived = DateTime.Now;
+                }
                 return Ok(id);
             }
             if (t == "delPOP" || t == "syncPOP")
