@@ -41,7 +41,6 @@ namespace System.Windows.Threading
             if (!mQueue.TryAdd(new KeyValuePair<int, Action>(generation, a))) Interlocked.Decrement(ref mBusy);
         }
 
-
         /// <summary>Runs the work on the UI thread and waits for it (the phone's own touches come this way).</summary>
         internal T Invoke<T>(Func<T> f)
         {
