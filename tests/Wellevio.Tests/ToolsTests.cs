@@ -91,6 +91,7 @@ namespace Wellevio.Tests
         {
             TestPhone.FreshServer();
             Phone phone = TestPhone.LogIn();
+            phone.WaitFor("会议纪要");
             phone.Pick("tUnReadList", "会议纪要");
             phone.WaitFor("{link notes.txt}");
             phone.Link("notes.txt");
