@@ -18,9 +18,10 @@ namespace WellevioServer
         /// <summary>POST /nmmp_httpproxy/login: two frames, &lt;st from=..&gt; and &lt;auth&gt;&lt;vr&gt;&lt;u&gt;user&lt;/u&gt;&lt;p&gt;password&lt;/p&gt;.</summary>
         private Reply Login(byte[] body)
         {
-            string text = string.Join("", Unframe(body).Select(f => Encoding.UTF8.GetString(f)));
-            string user = Regex.Match(text, "<u>(.*?)</u>", RegexOptions.Singleline).Groups[1].Value;
-            string password = Regex.Match(text, "<p>(.*?)</p>", RegexOptions.Singleline).Groups[1].Value;
+            XElement vr;
+            try { vr = XElement.Parse(Encoding.UTF8.GetString(Unframe(body)[1])).Element("vr"); }
+            catch (Exception) { return Reply.Text("<st ver='2.0' t='error' code='400'/>"); }
+            string user = (string)vr.Element("u"), password = (string)vr.Element("p");
             lock (Model)
             {
                 Mailbox box = Model.FindUser(user);

@@ -1,4 +1,5 @@
 using System.Linq;
+using Wellevio.MailService;
 using WellevioServer;
 using WindowsPhone;
 using Xunit;
@@ -127,6 +128,18 @@ namespace Wellevio.Tests
             phone.Type("tboxPasswd", "newzhang1");
             phone.Tap("登录");
             phone.WaitFor("[/MailUI/MailMainUI.xaml]");
+        }
+
+        [Fact]
+        public void TheAccountServiceIsOnlyKeptOnceTheSessionIsKnown()
+        {
+            Utility.WellevioState = new WellevioStates();
+            Assert.Null(AccountMgrService.GetAccountMgrService());
+            Utility.WellevioState.ServerIP = "127.0.0.1:8";
+            Utility.WellevioState.JsessionId = "s1";
+            Utility.WellevioState.Id = "i1";
+            Utility.WellevioState.BindingMail = "zhangsan@mail.example";
+            Assert.Equal("s1", AccountMgrService.GetAccountMgrService().JSessionId);
         }
     }
 }

@@ -20,6 +20,15 @@ namespace Wellevio.Tests
         }
 
         [Fact]
+        public void APasswordWithMarkupCharactersLogsIn()
+        {
+            TestPhone.FreshServer();
+            lock (TestPhone.Server.Model) TestPhone.Server.Model.FindMailbox("lisi@mail.example").Password = "li<&>'\"56";
+            Phone phone = TestPhone.LogIn("lisi@mail.example", "li<&>'\"56");
+            Assert.Equal("lisi@mail.example", phone.AppStatic("Wellevio.Utility", "WellevioState").Member("BindingMail"));
+        }
+
+        [Fact]
         public void AWrongPasswordIsToldOnTheLoginPage()
         {
             TestPhone.FreshServer();

@@ -15,7 +15,7 @@ namespace Wellevio.MailService
 			string szRet;
 
 			szRet  =string.Format("Urs={0},",Urs);
-			szRet +=string.Format("Password={0},",Password);
+			szRet +="Password=***,";
 			szRet +=string.Format("Alias={0},",Alias);
 			szRet +=string.Format("UserName={0},",UserName);
 			szRet +=string.Format("Pop3Server={0},",Pop3Server);

@@ -76,6 +76,7 @@ namespace Wellevio.MailService
                 }
             }
 
+            g_AccMgrService = null;
             NELog.LogMsg(LogLevel.DEBUG, "Create AccountMgrService Failed.\n");
             return null;
         }

@@ -76,7 +76,8 @@ namespace Wellevio.MailService
             {                
                 EventHandlersArgs e = new EventHandlersArgs();
                 e.States = States.Canceled;
-                Cancel(null, e);
+                if (Cancel != null)
+                    Cancel(null, e);
                 return;
             }
 
@@ -162,7 +163,8 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs ee = new EventHandlersArgs();
                     ee.Result = States.Canceled.ToString();
-                    Cancel((States.Canceled),ee);
+                    if (Cancel != null)
+                        Cancel((States.Canceled),ee);
                     return;
                 }
             
@@ -202,12 +204,14 @@ namespace Wellevio.MailService
                 EventHandlersArgs ee = new EventHandlersArgs();
                 ee.States = States.Failed;
                 ee.Result = e.Error.ToString();
-                Close(null, ee);
+                if (Close != null)
+                    Close(null, ee);
                 return;
             }
             EventHandlersArgs eOKK = new EventHandlersArgs();
             eOKK.States = States.Success;
-            Close(null, eOKK);
+            if (Close != null)
+                Close(null, eOKK);
         }
 
         //步骤四：发送消息
@@ -233,13 +237,22 @@ namespace Wellevio.MailService
                     Write(States.Success, ee);
                 }
             }
+            else if (Write != null)
+            {
+                EventHandlersArgs ee = new EventHandlersArgs();
+                ee.States = States.Failed;
+                Write(States.Failed, ee);
+            }
         }
 
         private void wcWrite_OpenWriteCompleted(object sender, OpenWriteCompletedEventArgs e)
         {
-            byte[] data = Encoding.UTF8.GetBytes(WriteData);
-            e.Result.Write(data, 0, data.Length);
-            e.Result.Close();
+            if (e.Error == null)
+            {
+                byte[] data = Encoding.UTF8.GetBytes(WriteData);
+                e.Result.Write(data, 0, data.Length);
+                e.Result.Close();
+            }
             wcWrite_WriteStreamClosed(sender, e);
         }
     }

@@ -290,7 +290,7 @@ namespace Wellevio
             List<Contact> liteList = null;
             try
             {
-                string strTmp = data.Substring(data.IndexOf("<imcontact"));
+                string strTmp = data.IndexOf("<imcontact") < 0 ? string.Empty : data.Substring(data.IndexOf("<imcontact"));
                 if (strTmp != null)
                 {
                     strTmp = "<temp>" + strTmp + "</temp>";
@@ -485,6 +485,17 @@ namespace Wellevio
                 StreamReader reader = new StreamReader(httpStream);
                 string strResponse = reader.ReadToEnd();
                 strResponse = ParseContactsCount(strResponse);
+                if (strResponse == null)
+                {
+                    throw new KeyNotFoundException();
+                }
+                if (m_getCountHandler != null)
+                {
+                    ContactHandlerArgs args = new ContactHandlerArgs();
+                    args.States = States.Success;
+                    args.Result = strResponse;
+                    m_getCountHandler(null, args);
+                }
             }
             catch
             {
@@ -571,6 +582,7 @@ namespace Wellevio
             }
             catch
             {
+                UploadContactsFailed();
             }
         }
         /// <summary>
@@ -588,13 +600,15 @@ namespace Wellevio
                 StreamReader reader = new StreamReader(httpStream);
                 string strResponse = reader.ReadToEnd();
                 m_uri = GetUploadIMUri(strResponse);
-                if (m_uri != null)
+                if (m_uri == null)
                 {
-                    UploadContactsSend();
+                    throw new KeyNotFoundException();
                 }
+                UploadContactsSend();
             }
             catch
             {
+                UploadContactsFailed();
             }
         }
 
@@ -661,6 +675,7 @@ namespace Wellevio
             }
             catch
             {
+                UploadContactsFailed();
             }
         }
         /// <summary>
@@ -682,6 +697,7 @@ namespace Wellevio
             }
             catch
             {
+                UploadContactsFailed();
             }
         }
 
@@ -735,6 +751,7 @@ namespace Wellevio
             }
             catch
             {
+                UploadContactsFailed();
             }
         }
         /// <summary>
@@ -756,13 +773,27 @@ namespace Wellevio
                 byte[] bytmp = Encoding.UTF8.GetBytes(strTmp);
                 MemoryStream xmlStream = new MemoryStream(bytmp, 0, bytmp.Length);
                 XDocument xdTree = XDocument.Load(xmlStream);
-                if (xdTree.Root.Attribute("t").Value == "ok")
+                if (xdTree.Root.Attribute("t").Value != "ok")
                 {
-                    UploadContactsOk();
+                    throw new KeyNotFoundException();
                 }
+                UploadContactsOk();
             }
             catch
             {
+                UploadContactsFailed();
+            }
+        }
+        /// <summary>
+        /// 通讯录上传失败通知
+        /// </summary>
+        private void UploadContactsFailed()
+        {
+            if (m_uploadHandler != null)
+            {
+                ContactHandlerArgs args = new ContactHandlerArgs();
+                args.States = States.Failed;
+                m_uploadHandler(null, args);
             }
         }
         /// <summary>

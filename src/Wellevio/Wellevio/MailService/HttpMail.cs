@@ -7,6 +7,7 @@ using System.Text;
 using Microsoft.Phone.Controls;
 using System.Collections;
 using System.Xml.Linq;
+using System.Security;
 
 namespace Wellevio.MailService
 {
@@ -236,10 +237,10 @@ namespace Wellevio.MailService
                 Stream calldata = request.EndGetRequestStream(result);
 
                 //拼装握手请求格式 handshake
-                string header = string.Format("<st from='{0}' ver='2.0'>", User);
+                string header = string.Format("<st from='{0}' ver='2.0'>", SecurityElement.Escape(User));
                 string body = "<auth t=\"PLAIN\" ><vr agent=\"enable\" os=\"wp7\">" +
-                              string.Format("<u>{0}</u>", this.User) +
-                              string.Format("<p>{0}</p>", this.Password) +
+                              string.Format("<u>{0}</u>", SecurityElement.Escape(this.User)) +
+                              string.Format("<p>{0}</p>", SecurityElement.Escape(this.Password)) +
                               "</vr></auth>";
                 Stream streamData = new MemoryStream();
 
@@ -1406,15 +1407,15 @@ namespace Wellevio.MailService
             {
                 case 1:
                     body = string.Format("<iq type=\"set\" id=\"{0}\">", Utility.GetRandomId(10)) +
-                           string.Format("<bind token=\"{0}\" account=\"{1}\" psnumber=\"{2}\" password=\"{3}\" os=\"WindMobile\" os_version=\"*\"/>", token, mailaddr, nphone,password) + "</iq>";
+                           string.Format("<bind token=\"{0}\" account=\"{1}\" psnumber=\"{2}\" password=\"{3}\" os=\"WindMobile\" os_version=\"*\"/>", SecurityElement.Escape(token), SecurityElement.Escape(mailaddr), SecurityElement.Escape(nphone), SecurityElement.Escape(password)) + "</iq>";
                     break;
                 case 2:
                     body = string.Format("<iq type=\"set\" id=\"{0}\">", Utility.GetRandomId(10)) +
-                           string.Format("<bindreg token=\"{0}\" account=\"{1}\" psnumber=\"{2}\" password=\"{3}\" os=\"WindMobile\" os_version=\"*\"/>", token, mailaddr, nphone, password) + "</iq>";
+                           string.Format("<bindreg token=\"{0}\" account=\"{1}\" psnumber=\"{2}\" password=\"{3}\" os=\"WindMobile\" os_version=\"*\"/>", SecurityElement.Escape(token), SecurityElement.Escape(mailaddr), SecurityElement.Escape(nphone), SecurityElement.Escape(password)) + "</iq>";
                     break;
                 case 3:
                     body = string.Format("<iq type=\"set\" id=\"{0}\">", Utility.GetRandomId(10)) +
-                           string.Format("<autobindreg token=\"{0}\"  psnumber=\"{1}@mail.example\" os=\"WindMobile\" os_version=\"*\"/>", token, nphone) + "</iq>";
+                           string.Format("<autobindreg token=\"{0}\"  psnumber=\"{1}@mail.example\" os=\"WindMobile\" os_version=\"*\"/>", SecurityElement.Escape(token), SecurityElement.Escape(nphone)) + "</iq>";
                     break;
             }
             
