@@ -351,6 +351,8 @@ namespace Wellevio.MailUI
 
                     mMailAccessInterfaceForRWMail.DeleteMailFromBox2(mCurrentSendingMail.UID, MailBox.Sending);
                     mMailAccessInterfaceForRWMail.SaveMailToBox2(mCurrentSendingMail, MailBox.Sended);
+                    if (mWriteMailAction == WriteMailAction.GoonWithDraft)
+                        MailDao.GetMailDaoInstance(Utility.GlobalUser).RemoveMail(mOldMailID, MailBox.Draft);
                     mCurrentSendingMail = null;
                     this.mMailAccessInterfaceForRWMail.ClearAllHandle();
 
@@ -470,6 +472,8 @@ namespace Wellevio.MailUI
 
             if (mMailAccessInterfaceForRWMail.SaveMailToBox2(mCurrentSendingMail, MailBox.Draft))
             {
+                if (mWriteMailAction == WriteMailAction.GoonWithDraft)
+                    MailDao.GetMailDaoInstance(Utility.GlobalUser).RemoveMail(mOldMailID, MailBox.Draft);
                 MessageBox.Show(StringResourceManager.GetString(StringResourceID.SID_SaveSuccess));
 
                 mCurrentSendingMail = null;
@@ -966,6 +970,15 @@ namespace Wellevio.MailUI
                     this.edTo.Text = mail.from;
                 }
 
+                if (this.mWriteMailAction == WriteMailAction.ReplayAll)
+                {
+                    foreach (string szAddress in mail.To.Split(','))
+                    {
+                        if (szAddress.Trim() != string.Empty && Utility.TrimAngleBracket(szAddress.Trim()) != mail.BelongMailBox)
+                            this.edTo.Text += "," + szAddress.Trim();
+                    }
+                }
+
                 if (mWriteMailAction != WriteMailAction.Replay)
                 {
                     this.edCc.Text = mail.CC;
@@ -1384,7 +1397,7 @@ namespace Wellevio.MailUI
             foreach (Attatchment attment in list)
             {
                 oRes.Add(attment.Name);
-                mDictAttachment.Add(attment.Name, attment.Uri);
+                mDictAttachment[attment.Name] = attment.Uri;
             }
 
 

@@ -62,6 +62,8 @@ namespace Wellevio
 		private Stream GetFileStream(string filePath)
 		{
 			IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication();
+			if (!isf.FileExists(filePath))
+				return null;
 		    IsolatedStorageFileStream readStream = new IsolatedStorageFileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, isf);
 			
 			return readStream;

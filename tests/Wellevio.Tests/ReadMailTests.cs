@@ -37,7 +37,13 @@ namespace Wellevio.Tests
         [Fact]
         public void APlainBodyKeepsItsLinesAndReplyQuotesTheSender()
         {
-            TestPhone.FreshServer();
+            Server server = TestPhone.FreshServer();
+            lock (server.Model)
+            {
+                WellevioServer.Mail mail = server.Model.Mails.First(m => m.Subject == "项目进度");
+                mail.To += ",sunqi@pop.example";
+                mail.Body += "<a href=\"#\" onclick=\"window.external.notify('lisi@mail.example')\">点这里</a>";
+            }
             Phone phone = OpenMail("Hello from Alice", "Hi Zhang,");
             Assert.Contains("  Hi Zhang,\n  See you soon.\n  Alice", phone.Screen());
             phone.Bar("回复");
@@ -51,10 +57,13 @@ namespace Wellevio.Tests
             phone.Back();
             phone.Back();
             phone.Pick("tUnReadList", "项目进度");
-            Assert.Contains("  发送至:zhangsan@mail.example\n  抄送至:wangwu@mail.example\n", phone.WaitFor("进度正常"));
+            screen = phone.WaitFor("进度正常");
+            Assert.Contains("  发送至:zhangsan@mail.example,sunqi@pop.example\n  抄送至:wangwu@mail.example\n", screen);
+            Assert.Contains("点这里", screen);
+            Assert.DoesNotContain("{link 点这里}", screen);
             phone.Bar("回复所有");
             screen = phone.WaitFor("type=replyAll");
-            Assert.Contains("edTo: [李四 <lisi@mail.example>]", screen);
+            Assert.Contains("edTo: [李四 <lisi@mail.example>,sunqi@pop.example]", screen);
             Assert.Contains("抄送:\nedCc: [wangwu@mail.example]", screen);
         }
 

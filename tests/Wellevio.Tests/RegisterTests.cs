@@ -104,7 +104,7 @@ namespace Wellevio.Tests
             TestPhone.FreshServer();
             Phone p = TestPhone.Start();
             p.Tap("找回密码");
-            Assert.Contains("browser tWebBrowser: -> http://reg.163.com/RecoverPasswd1.shtml", p.WaitFor("[/ToolsUI/FindBackPasswd.xaml]"));
+            Assert.Contains("browser tWebBrowser: -> https://reg.163.com/RecoverPasswd1.shtml", p.WaitFor("[/ToolsUI/FindBackPasswd.xaml]"));
             p.Back();
             p.Tap("帮助");
             Assert.Contains("1.关于云帆手机邮", p.WaitFor("[/ToolsUI/UserHelp.xaml]"));

@@ -99,6 +99,7 @@ namespace Wellevio.Tests
             phone.WaitFor("UTF-8 笔记");
             phone.Back();
             phone.Back();
+            using (System.IO.IsolatedStorage.IsolatedStorageFile store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication()) store.CreateDirectory("emptydir");
             phone.Bar("文件浏览");
             phone.WaitFor("[/FileBrowserPage.xaml]");
             phone.Tap(Utility.ConvertString2Base64("zhangsan@mail.example"));
@@ -106,6 +107,13 @@ namespace Wellevio.Tests
             phone.Tap(folder);
             phone.Tap("notes.txt");
             Assert.Contains("UTF-8 笔记：一切顺利。", phone.WaitFor("[/DocViewPage.xaml?fp="));
+
+            phone.Back();
+            phone.Tap("iwBack");
+            phone.Tap("iwBack");
+            phone.Tap("emptydir");
+            Assert.Contains("emptydir", phone.Screen());
+            Assert.Contains("iwForward is disabled", Assert.ThrowsAny<Exception>(() => phone.Tap("iwForward")).Message);
         }
 
         [Fact]

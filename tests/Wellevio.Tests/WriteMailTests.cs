@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using WellevioServer;
 using WindowsPhone;
@@ -37,7 +38,13 @@ namespace Wellevio.Tests
         [Fact]
         public void AForwardCarriesTheOriginalAttachmentsAndText()
         {
-            TestPhone.FreshServer();
+            Server server = TestPhone.FreshServer();
+            lock (server.Model)
+            {
+                WellevioServer.Mail mail = server.Model.Mails.First(m => m.Subject == "会议纪要");
+                Attachment notes = mail.Attachments.First(a => a.Name == "notes.txt");
+                mail.Attachments.Add(new Attachment { Uri = server.Model.NewId("u"), Name = notes.Name, Type = notes.Type, Charset = notes.Charset, Bytes = notes.Bytes });
+            }
             Phone phone = TestPhone.LogIn();
             phone.WaitFor("会议纪要");
             phone.Pick("tUnReadList", "会议纪要");
@@ -54,7 +61,7 @@ namespace Wellevio.Tests
             phone.WaitFor("转发:会议纪要");
             phone.Pick("tUnReadList", "转发:会议纪要");
             screen = phone.WaitFor("纪要.txt");
-            Assert.Contains("附件:纪要.txt,notes.txt,chart.png,report.html", screen);
+            Assert.Contains("附件:纪要.txt,notes.txt,chart.png,report.html,notes.txt", screen);
             Assert.Contains("----- 原始邮件 -----", screen);
             Assert.Contains("会议纪要见附件。", screen);
         }
@@ -75,6 +82,8 @@ namespace Wellevio.Tests
             Assert.Contains("edTo: [wangwu@mail.example]", screen);
             Assert.Contains("edSubject: [未完成]", screen);
             Assert.Contains("edContent: [第一段]", screen);
+            phone.Bar("存草稿");
+            Assert.Contains("草稿箱 (1)", phone.WaitFor("*** message: 保存成功"));
         }
 
         [Fact]
@@ -89,6 +98,14 @@ namespace Wellevio.Tests
             Assert.Contains("<中>", phone.Screen());
             phone.Tap("中");
             Assert.Contains("textBox1: [中]", phone.Screen());
+            phone.Type("textBox1", "中abc");
+            phone.Type("textBox2", "gei");
+            Assert.Contains("<給>", phone.Screen());
+            Assert.Contains("<给>", phone.Screen());
+            phone.Type("textBox1", "中");
+            phone.Tap("给");
+            Assert.Contains("textBox1: [中给]", phone.Screen());
+            phone.Type("textBox1", "中");
             phone.Tap("完成");
             Assert.Contains("edContent: [你好中]", phone.WaitFor("[/MailUI/NewWriteMail.xaml]"));
         }

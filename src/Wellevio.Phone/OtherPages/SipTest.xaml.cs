@@ -68,6 +68,8 @@ namespace Wellevio
         {
             string str1 = this.textBox1.Text;
             string str2 = this.textBox2.Text;
+            if (mCurPos > str1.Length)
+                mCurPos = str1.Length;
 
             string s1 = str1.Substring(0, mCurPos);
             string s2 = str1.Substring(mCurPos, str1.Length - mCurPos);

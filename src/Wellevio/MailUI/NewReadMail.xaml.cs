@@ -392,10 +392,10 @@ namespace Wellevio.MailUI
 
         string GetMulAddress(Mail aMail, bool cc)
         {
-            string szOrietlNeed = aMail.To;
+            string szOrietlNeed = aMail.To ?? string.Empty;
             if (cc)
             {
-                szOrietlNeed = aMail.CC;
+                szOrietlNeed = aMail.CC ?? string.Empty;
             }
 
             string[] addressList = szOrietlNeed.Split(new char[] { ',' });
@@ -547,6 +547,11 @@ namespace Wellevio.MailUI
             if (aMail.BodyType == BodyType.Plain)
             {
                 szMailContent = TextCov.FormatPlainTextSuitableForBroswer(aMail.Body);
+            }
+            else if (szMailContent != null)
+            {
+                //邮件正文中的脚本、事件属性和脚本链接不可执行
+                szMailContent = System.Text.RegularExpressions.Regex.Replace(szMailContent, "<script[\\s\\S]*?(</script\\s*>|$)|[\\s/]on\\w+\\s*=\\s*(\"[^\"]*\"|'[^']*'|[^\\s>]*)|(?<==\\s*[\"']?\\s*)(java|vb)script:", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
 
             szTemplate = szTemplate.Replace("<!--WELLEVIO_MAIL_CONTENT-->", szMailContent);

@@ -16,7 +16,7 @@ namespace Wellevio.ToolsUI
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
-            tWebBrowser.Navigate(new Uri("http://reg.163.com/RecoverPasswd1.shtml", UriKind.Absolute));
+            tWebBrowser.Navigate(new Uri("https://reg.163.com/RecoverPasswd1.shtml", UriKind.Absolute));
         }
     }
 }

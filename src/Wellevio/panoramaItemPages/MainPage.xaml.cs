@@ -78,6 +78,7 @@ namespace Wellevio
 
                 if (!szPasswd.Equals(szSavedPasswd)) {
                     MessageBox.Show("请正确输入1-128位字符登录密码.", "提示", MessageBoxButton.OK);
+                    return false;
                 }
             }
 

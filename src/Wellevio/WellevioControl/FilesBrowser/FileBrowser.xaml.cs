@@ -114,6 +114,10 @@ namespace Wellevio
             SystemColor = (Color)Application.Current.Resources["PhoneAccentColor"];
 
             //注册事件
+            this.iwBack.MouseDown -= new ImageWTMouseDownEventHandler(iwBack_MouseDown);
+            this.iwBack.MouseUp -= new ImageWTMouseUpEventHandler(iwBack_MouseUp);
+            this.iwForward.MouseDown -= new ImageWTMouseDownEventHandler(iwForward_MouseDown);
+            this.iwForward.MouseUp -= new ImageWTMouseUpEventHandler(iwForward_MouseUp);
             this.iwBack.MouseDown += new ImageWTMouseDownEventHandler(iwBack_MouseDown);
             this.iwBack.MouseUp += new ImageWTMouseUpEventHandler(iwBack_MouseUp);
             this.iwForward.MouseDown += new ImageWTMouseDownEventHandler(iwForward_MouseDown);
@@ -433,7 +437,7 @@ namespace Wellevio
                 //取代
                 if (DirsList.ElementAt(ClickCount) != dir)
                 {
-                    DirsList.RemoveAt(ClickCount);
+                    DirsList.RemoveRange(ClickCount, DirsList.Count - ClickCount);
                     DirsList.Insert(ClickCount, dir);
                 }
             }

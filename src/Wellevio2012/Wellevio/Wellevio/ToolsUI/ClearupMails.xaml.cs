@@ -180,7 +180,10 @@ namespace Wellevio.ToolsUI
         {
             MailDao md = MailDao.GetMailDaoInstance(null);
             if (md == null)
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(() => { ClearFinishUIChanged(); mClearThread = null; });
                 return;
+            }
 
             if (mClearCon.bDelDeleted)
             {

@@ -168,7 +168,7 @@ namespace Wellevio
             mPageBegin = 0;
             mPageEnd = mPageBegin + mPageSize;
             if (mPageEnd >= mSize)
-              mPageEnd = mSize - 1;
+              mPageEnd = mSize;
               this.LoadAs(mPageBegin, mPageEnd);
         }
 
@@ -192,14 +192,14 @@ namespace Wellevio
             {
                 mPageEnd += (mPageSize);
                 if (mPageEnd >= mSize)
-                   mPageEnd = mSize-1;
+                   mPageEnd = mSize;
                 mPageBegin = mPageEnd - mPageSize;
                 if (mPageBegin < 0)
                 {
                     mPageBegin = 0;
                     mPageEnd = mPageBegin  + mPageSize;
                     if (mPageEnd >= mSize)
-                        mPageEnd = mSize - 1;
+                        mPageEnd = mSize;
                 }
             }
             this.LoadAs(mPageBegin, mPageEnd);
@@ -223,13 +223,13 @@ namespace Wellevio
             textBlock5.Content = "";
             hyperlinkButton1.IsEnabled = false;
             hyperlinkButton2.IsEnabled = false;
-            if (begin < 0 || mValusTemp.Count <= end || begin > end)
+            if (begin < 0 || mValusTemp.Count < end || begin > end)
                 return;
             int len = end - begin;
 
             if (begin > 0)
                 this.hyperlinkButton1.IsEnabled = true;
-            if (end < (mValusTemp.Count -1))
+            if (end < mValusTemp.Count)
                 this.hyperlinkButton2.IsEnabled = true;
 
             if (len >= 5)
