@@ -388,7 +388,7 @@ namespace Wellevio {
 			pushBack(c);
 			mScanStatus = SCAN_HEAD;
 			if (stringEqual(mTagName, "script")) {
-                mScanStatus = SCAN_HEAD;
+                mScanStatus = SCAN_SCRIPT;
 				return TT_TAG_START;
 			}
 
@@ -595,10 +595,12 @@ namespace Wellevio {
 					if (c == ';')
 						break;
 					pushBack(c);
+					if (pc == 0)
+						return '&';
 					appendValue('&');
-					for (int i = 0; i < pc; i++)
+					for (int i = 0; i < pc - 1; i++)
 						appendValue(chars[i]);
-					return ';';
+					return chars[pc - 1];
 				}
 				chars[pc] = c;
 			}

@@ -192,9 +192,8 @@ namespace Wellevio {
 
 				if (type == HTMLScanner.TT_SPACE) {
 					if (needSpace || stLevel > 0) {
-						break;
+						continue;
 					}
-					needSpace = true;
 				}
 
 

@@ -635,6 +635,14 @@ namespace Wellevio.Dao
             return InsertMailToMBoxList(destBox, mail);
         }
 
+        /// <summary>
+        /// 所有帐户与当前帐户的缓存实例中，除本实例之外的那些
+        /// </summary>
+        private IEnumerable<MailDao> OtherMailDaos()
+        {
+            return new MailDao[] { g_AllMailDao, g_MailDao }.Where(dao => dao != null && dao != this);
+        }
+
         public bool RemoveMail(string mailId, MailBox mb)
         {
             bool retVal = true;
@@ -649,6 +657,8 @@ namespace Wellevio.Dao
             if (retVal = MailService.RemoveMail(mailId, inbox))
             {
                 retVal = DeleteMailFromMBoxList(inbox, mailId);
+                foreach (MailDao dao in OtherMailDaos())
+                    dao.DeleteMailFromMBoxList(inbox, mailId);
             }
 
             return retVal;
@@ -734,6 +744,11 @@ namespace Wellevio.Dao
                     {
                         DeleteMailFromMBoxList(inbox, mailId);
                         InsertMailToMBoxList(outbox, mail);
+                        foreach (MailDao dao in OtherMailDaos())
+                        {
+                            if (dao.DeleteMailFromMBoxList(inbox, mailId))
+                                dao.InsertMailToMBoxList(outbox, mail);
+                        }
                     }
                 }
             }

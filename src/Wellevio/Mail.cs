@@ -182,8 +182,10 @@ namespace Wellevio
             try
             {
                 Mail s = obj as Mail;
-                DateTime x = Convert.ToDateTime(s.Time);
-                DateTime c = Convert.ToDateTime(this.Time);
+                DateTime x;
+                DateTime.TryParse(s == null ? null : s.Time, out x);
+                DateTime c;
+                DateTime.TryParse(this.Time, out c);
                 if (c > x)
                 {
                     return -1;//以时间降序排

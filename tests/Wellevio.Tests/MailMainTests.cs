@@ -40,6 +40,12 @@ namespace Wellevio.Tests
             Assert.DoesNotContain("新的一封", screen);
             phone.Pick("tSelectAccount", "所有邮件");
             Assert.Contains("picker tSelectAccount: [所有邮件] | zhangsan@mail.example | zhaoliu@pop.example", phone.WaitFor("收件箱 (7)"));
+
+            phone.Pick("tSelectAccount", "zhaoliu@pop.example");
+            phone.Hold("tAllNumList", "代收的新邮件");
+            phone.Tap("删除");
+            phone.Pick("tSelectAccount", "所有邮件");
+            Assert.DoesNotContain("代收的新邮件", phone.WaitFor("收件箱 (6)"));
         }
 
         [Fact]
@@ -51,6 +57,9 @@ namespace Wellevio.Tests
             phone.Hold("tUnReadList", "周末聚餐");
             phone.Tap("标记为已读");
             Assert.DoesNotContain("周末聚餐", phone.WaitFor("未读 (4)"));
+            phone.Hold("tUnReadList", "代收的邮件");
+            phone.Tap("标记为已读");
+            phone.WaitFor("未读 (3)");
 
             phone.Pick("tMBoxPivot", "收件箱");
             phone.Hold("tAllNumList", "周末聚餐");
@@ -66,7 +75,7 @@ namespace Wellevio.Tests
             phone.Tap("恢复");
             phone.Pick("tMBoxPivot", "收件箱");
             string screen = phone.WaitFor("收件箱 (5)");
-            Assert.Contains("未读 (4)", screen);
+            Assert.Contains("未读 (3)", screen);
             Assert.Contains("周末聚餐", screen);
         }
 

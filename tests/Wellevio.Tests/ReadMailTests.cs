@@ -42,7 +42,7 @@ namespace Wellevio.Tests
             {
                 WellevioServer.Mail mail = server.Model.Mails.First(m => m.Subject == "项目进度");
                 mail.To += ",sunqi@pop.example";
-                mail.Body += "<a href=\"#\" onclick=\"window.external.notify('lisi@mail.example')\">点这里</a>";
+                mail.Body += "<a href=\"#\" onclick=\"window.external.notify('lisi@mail.example')\">点这里</a><pre> 甲 乙</pre>R&D 组<script>var x = 1;</script>";
             }
             Phone phone = OpenMail("Hello from Alice", "Hi Zhang,");
             Assert.Contains("  Hi Zhang,\n  See you soon.\n  Alice", phone.Screen());
@@ -65,6 +65,7 @@ namespace Wellevio.Tests
             screen = phone.WaitFor("type=replyAll");
             Assert.Contains("edTo: [李四 <lisi@mail.example>,sunqi@pop.example]", screen);
             Assert.Contains("抄送:\nedCc: [wangwu@mail.example]", screen);
+            Assert.Contains("  进度正常。\n  点这里甲 乙R&D 组]", screen);
         }
 
         [Fact]

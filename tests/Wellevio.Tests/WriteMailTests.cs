@@ -20,7 +20,7 @@ namespace Wellevio.Tests
         {
             TestPhone.FreshServer();
             Phone phone = NewMail(TestPhone.LogIn());
-            phone.Type("edTo", "李四 <lisi@mail.example>");
+            phone.Type("edTo", "李四 <lisi@mail.example>,<wangwu@mail.example>");
             phone.Type("edSubject", "周五的会");
             phone.Type("edContent", "改到下午三点。");
             phone.Bar("发送");
@@ -33,6 +33,7 @@ namespace Wellevio.Tests
             phone.Pick("tUnReadList", "周五的会");
             string screen = phone.WaitFor("改到下午三点。");
             Assert.Contains("发件人:zhangsan@mail.example", screen);
+            Assert.Contains("发送至:李四,wangwu@mail.example\n", screen);
         }
 
         [Fact]
@@ -64,6 +65,12 @@ namespace Wellevio.Tests
             Assert.Contains("附件:纪要.txt,notes.txt,chart.png,report.html,notes.txt", screen);
             Assert.Contains("----- 原始邮件 -----", screen);
             Assert.Contains("会议纪要见附件。", screen);
+        }
+
+        [Fact]
+        public void TheIdsOfMailsWrittenAtOnceDiffer()
+        {
+            Assert.Equal(100, Enumerable.Range(0, 100).Select(i => Utility.GetRandomId(10)).Distinct().Count());
         }
 
         [Fact]

@@ -217,13 +217,13 @@ namespace Wellevio.XMLDB
                 }
 
                 int curcount = 0;
-                if (_XML.GetNodesCount(nodes) > count)
+                if (_XML.GetNodesCount(nodes) - index > count)
                 {
                     curcount = count;
                 }
                 else
                 {
-                    curcount = _XML.GetNodesCount(nodes);
+                    curcount = _XML.GetNodesCount(nodes) - index;
                 }
 
 

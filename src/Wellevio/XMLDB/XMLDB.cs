@@ -147,7 +147,7 @@ namespace Wellevio.XMLDB
                                                    select info).ToList();         //载入
                     foreach (XElement info in infos)
                     {
-                        if (info.Value.IndexOf(val) >= 0)
+                        if (info.Elements().Any(e => e.Value == val))
                         {
                             info.Remove();    //删除节点   
                         }
@@ -182,7 +182,7 @@ namespace Wellevio.XMLDB
                                                    select info);         //载入
                     foreach (XElement info in infos)
                     {
-                        if (info.Value.IndexOf(val) >= 0)
+                        if (info.Elements().Any(e => e.Value == val))
                         {
                             info.SetElementValue(chnode, chVal);
                         }

@@ -93,6 +93,7 @@ namespace Wellevio.XMLDB
             if (mFileStream != null)
             {
                 Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(content);
+                mFileStream.SetLength(0);
                 mFileStream.Write(bytes, 0, bytes.Length);                
             }
         }

@@ -816,6 +816,7 @@ namespace Wellevio
         {
             this._Callback = callback;
             _HttpMail.MoveSelectedMail(mailId, "已删除");
+            _HttpMail.Move -= new HttpMaiMoveHandler(HttpMail_Move);
             _HttpMail.Move += new HttpMaiMoveHandler(HttpMail_Move);
         }
 
@@ -841,6 +842,7 @@ namespace Wellevio
                 _HttpMail.SendMail(mail);
             else
                 _HttpMail.ForwardMail(mail);
+            _HttpMail.Send -= new HttpMailSendHandler(HttpMail_Send);
             _HttpMail.Send += new HttpMailSendHandler(HttpMail_Send);
         }
 
@@ -859,6 +861,7 @@ namespace Wellevio
             this._Callback = callback;
             SysConfig config = (Application.Current as App).mXmlCfg;
             _HttpMail.LogIn(config.GetPhoneNum(), config.GetPassword());
+            _HttpMail.Open -= new HttpMailLogInHandler(_HttpMail_Open);
             _HttpMail.Open += new HttpMailLogInHandler(_HttpMail_Open);
         }
 
@@ -1069,11 +1072,14 @@ namespace Wellevio
             {
                 mbCur = MailBox.MailList;
             }
+            string OldUserFolderName = this.UserFolderName;
+            this.UserFolderName = this.CombineMailPath(ParserMailUID(mailId), mbCur);
             if (CreateMailDB(mbCur))
             {
                 String cmd = String.Format("Unread={0}|UID={1}", Convert.ToString(!isRead), mailId);
                 _DB.Update(cmd);
             }
+            this.UserFolderName = OldUserFolderName;
         }
 
         /// <summary>
@@ -1114,6 +1120,7 @@ namespace Wellevio
             _Mail = mail;
             _AttatchmentUri = attachmentUri;
             _HttpMail.DownloadAttatchment(attachmentUri);
+            _HttpMail.Download -= new HttpMaiDownloadHandler(_HttpMail_Download);
             _HttpMail.Download += new HttpMaiDownloadHandler(_HttpMail_Download);
         }
         public void PreviewMailAttatchment(string attachmentUri, Mail mail, SendOrPostCallback callback)
@@ -1122,6 +1129,7 @@ namespace Wellevio
             _Mail = mail;
             _AttatchmentUri = attachmentUri;
             _HttpMail.PreviewAttatchment(attachmentUri);
+            _HttpMail.Download -= new HttpMaiDownloadHandler(_HttpMail_Download);
             _HttpMail.Download += new HttpMaiDownloadHandler(_HttpMail_Download);
         }
 
@@ -1224,7 +1232,7 @@ namespace Wellevio
                 string[] attachmentList = attachmentListString.Split(split, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string name in attachmentList)
                 {
-                    if (name.IndexOf(attchmentLikelyName) > 0)
+                    if (name.IndexOf(attchmentLikelyName) >= 0)
                         realAttachmentName = name;
                 }
                 string filepath = string.Format("{0}/{1}/{2}", UserFolderName, _Mail.SavedFolder, realAttachmentName);

@@ -59,7 +59,7 @@ namespace Wellevio
                 szVersion = temp.ToString();
             }
 
-            Version ret = new Version(temp.ToString());
+            Version ret = szVersion == string.Empty ? new Version() : new Version(szVersion);
 
             return ret;
         }
@@ -74,7 +74,7 @@ namespace Wellevio
                 szVersion = temp.ToString();
             }
 
-            Version ret = new Version(temp.ToString());
+            Version ret = szVersion == string.Empty ? new Version() : new Version(szVersion);
 
             return ret;
         }

@@ -132,7 +132,7 @@ namespace Wellevio
                                "U", "V", "W", "X", "Y", "Z" };
             string res = string.Empty;
 
-            Random rdd = new Random(DateTime.Now.Millisecond);
+            Random rdd = new Random(Guid.NewGuid().GetHashCode());
 
             for (int i = 0; i < num; i++)
             {
@@ -779,7 +779,7 @@ namespace Wellevio
                 int index = res.IndexOf("<");
                 if ( 0 == index )
                 {
-                    dest = dest + res.Substring(1, res.Length - index -2) +",";
+                    dest = dest.Replace(res, res.Substring(1, res.Length - index -2));
                 }
             }
             return dest;
