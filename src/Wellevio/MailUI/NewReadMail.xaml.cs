@@ -551,7 +551,7 @@ namespace Wellevio.MailUI
             else if (szMailContent != null)
             {
                 //邮件正文中的脚本、事件属性和脚本链接不可执行
-                szMailContent = System.Text.RegularExpressions.Regex.Replace(szMailContent, "<script[\\s\\S]*?(</script\\s*>|$)|[\\s/]on\\w+\\s*=\\s*(\"[^\"]*\"|'[^']*'|[^\\s>]*)|(?<==\\s*[\"']?\\s*)(java|vb)script:", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                szMailContent = System.Text.RegularExpressions.Regex.Replace(szMailContent, "<script[\\s\\S]*?(</script\\s*>|$)|(?<=<[^<>]*)[\\s/]on\\w+\\s*=\\s*(\"[^\"]*\"|'[^']*'|[^\\s>]*)|(?<=<[^<>]*=\\s*[\"']?\\s*)(java|vb)script:", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
 
             szTemplate = szTemplate.Replace("<!--WELLEVIO_MAIL_CONTENT-->", szMailContent);
