@@ -152,7 +152,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs argument = new EventHandlersArgs();
                     argument.States = States.Failed;
-                    argument.ErrCode = 3;
+                    argument.ErrCode = ErrCode.ERR_POST_HTTPREQ;
                     handler(null, argument);
                 }
             }
@@ -204,7 +204,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs argument = new EventHandlersArgs();
                     argument.States = States.Failed;
-                    argument.ErrCode = 4;
+                    argument.ErrCode = ErrCode.ERR_GET_RESPONSE;
                     handler(null, argument);
                 }
             }
@@ -234,7 +234,7 @@ namespace Wellevio.MailService
             string xmlPart = GetIqPartXML(ret);
             if (xmlPart == null)
             {
-                errCode = 5;
+                errCode = ErrCode.ERR_PARSE_XML;
             }
             else
             {
@@ -295,7 +295,7 @@ namespace Wellevio.MailService
                 catch
                 {
                     NELog.LogMsg(LogLevel.ERROR, "Parse response XmlString Failed.\n");
-                    errCode = 5;
+                    errCode = ErrCode.ERR_PARSE_XML;
                 }
             }
 
@@ -390,7 +390,7 @@ namespace Wellevio.MailService
             string xmlPart = GetIqPartXML(result);
             if (xmlPart == null)
             {
-                errCode = 5;
+                errCode = ErrCode.ERR_PARSE_XML;
             }
             else
             {
@@ -414,7 +414,7 @@ namespace Wellevio.MailService
                 catch
                 {
                     NELog.LogMsg(LogLevel.ERROR, "Parse response XmlString failed.\n");
-                    errCode = 5;
+                    errCode = ErrCode.ERR_PARSE_XML;
                 }
             }
 
@@ -628,12 +628,12 @@ namespace Wellevio.MailService
 
         private void HandleChangePasswdResult(string result, WellevioAccountMgrHandler handler)
         {
-            int errCode = 8200;
+            int errCode = ErrCode.RES_SUCCESS;
             NELog.LogMsg(LogLevel.INFO, string.Format("Get response XmlString:{0}.\n", result));
             string xmlPart = GetIqPartXML(result);
             if (xmlPart == null)
             {
-                errCode = 5;
+                errCode = ErrCode.ERR_PARSE_XML;
             }
             else
             {
@@ -647,21 +647,21 @@ namespace Wellevio.MailService
                     if (doc.Root.Attribute("t").Value == "ok")
                     {
                        var result_node = doc.Root.Element("imresult");
-                        errCode = Int32.Parse(result_node.Value)+8000;
+                        errCode = Int32.Parse(result_node.Value) + ErrCode.ERR_IM_CODE;
                     }
                     else //FAILED:
                     {
-                        errCode = 8299;//Common Passwd Change Error.
+                        errCode = ErrCode.RES_EUNKNOWN;//Common Passwd Change Error.
                     }
                 }
                 catch
                 {
                     NELog.LogMsg(LogLevel.ERROR, "Parse response XmlString failed.\n");
-                    errCode = 5;
+                    errCode = ErrCode.ERR_PARSE_XML;
                 }
             }
 
-            if (errCode == 8200)
+            if (errCode == ErrCode.RES_SUCCESS)
             {
                 //call back to notify of success.
                 if (handler != null)

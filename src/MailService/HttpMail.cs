@@ -492,7 +492,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs args = new EventHandlersArgs();
                     args.States = States.Failed;
-                    args.ErrCode = 623;
+                    args.ErrCode = ErrCode.ERR_NMMP_CODE_623;
                     this.Send(null, args);
                 }                    
             }
@@ -706,7 +706,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs args = new EventHandlersArgs();
                     args.States = States.Failed;
-                    args.ErrCode = 50331648;
+                    args.ErrCode = ErrCode.ERR_NMMP_CODE_50331648;
                    this.Read(null, args);
                 }                    
             }
@@ -821,7 +821,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs args = new EventHandlersArgs();
                     args.States = States.Failed;
-                    args.ErrCode = 50331648;
+                    args.ErrCode = ErrCode.ERR_NMMP_CODE_50331648;
                     this.ReadHeader(null, args);
                 }                    
             }
@@ -918,7 +918,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs args = new EventHandlersArgs();
                     args.States = States.Failed;
-                    args.ErrCode = 50331648;
+                    args.ErrCode = ErrCode.ERR_NMMP_CODE_50331648;
                     this.Close(null, args);
                 }                    
             }
@@ -1135,7 +1135,7 @@ namespace Wellevio.MailService
             catch (Exception ex)
             {
                 NELog.GetInstance().Write(LogLevel.ERROR, "ParserMailError:" + ex.ToString());
-                return 50331648;
+                return ErrCode.ERR_NMMP_CODE_50331648;
             }
         }
 
@@ -1194,7 +1194,7 @@ namespace Wellevio.MailService
             catch (Exception ex)
             {
                 NELog.GetInstance().Write(LogLevel.ERROR, "ParserResultError:" + ex.ToString());
-                return 50331648;
+                return ErrCode.ERR_NMMP_CODE_50331648;
             }
             return 0;
         }
@@ -1279,7 +1279,7 @@ namespace Wellevio.MailService
             catch (Exception ex)
             {
                 NELog.GetInstance().Write(LogLevel.ERROR, "ParserAttatchmentError:" + ex.ToString());
-                return 50331648;
+                return ErrCode.ERR_NMMP_CODE_50331648;
             }
             return 0;
         }
@@ -1683,7 +1683,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs args = new EventHandlersArgs();
                     args.States = States.Failed;
-                    args.ErrCode = 623;
+                    args.ErrCode = ErrCode.ERR_NMMP_CODE_623;
                     this.Move(null, args);
                 }
             }            
@@ -1846,7 +1846,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs args = new EventHandlersArgs();
                     args.States = States.Failed;
-                    args.ErrCode = 7502;
+                    args.ErrCode = ErrCode.ERR_REG_CODE_502;
                     this.Download(null, args);
                 }
             }

@@ -83,7 +83,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs params1 = new EventHandlersArgs();
                     params1.States = States.Failed;
-                    params1.ErrCode = 3;
+                    params1.ErrCode = ErrCode.ERR_POST_HTTPREQ;
                     OnGetVerifyCode(null, params1);
                 }
 
@@ -114,7 +114,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs params1 = new EventHandlersArgs();
                     params1.States = States.Failed;
-                    params1.ErrCode = 4;
+                    params1.ErrCode = ErrCode.ERR_GET_RESPONSE;
                     OnGetVerifyCode(null, params1);
                 }
             }
@@ -142,7 +142,7 @@ namespace Wellevio.MailService
             catch (Exception ex)
             {
                 NELog.LogMsg(LogLevel.ERROR, String.Format("Parse getcode response failed :{0}", ex.ToString()));
-                errcode = 5;
+                errcode = ErrCode.ERR_PARSE_XML;
 
             }
 
@@ -256,7 +256,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs params1 = new EventHandlersArgs();
                     params1.States = States.Failed;
-                    params1.ErrCode = 3;
+                    params1.ErrCode = ErrCode.ERR_POST_HTTPREQ;
                     OnRegBindAccount(null, params1);
                 }
 
@@ -300,7 +300,7 @@ namespace Wellevio.MailService
                 {
                     EventHandlersArgs params1 = new EventHandlersArgs();
                     params1.States = States.Failed;
-                    params1.ErrCode = 4;
+                    params1.ErrCode = ErrCode.ERR_GET_RESPONSE;
                     OnRegBindAccount(null, params1);
                 }
 
@@ -343,7 +343,7 @@ namespace Wellevio.MailService
             catch(Exception ex)
             {
                 NELog.LogMsg(LogLevel.DEBUG, String.Format("Parse bind requese failed:{0}", ex.ToString()));
-                errcode = 5;
+                errcode = ErrCode.ERR_PARSE_XML;
             }
             
             if (OnRegBindAccount != null)
