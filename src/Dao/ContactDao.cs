@@ -56,7 +56,7 @@ namespace Wellevio.Dao
                 {
                     if (c.ID == id)
                     {
-                        contact = (Contact.Clone(c));//这里返回一份克隆，以防恶意修改
+                        contact = Contact.Clone(c);//这里返回一份克隆，以防恶意修改
                         break;
                     }
                 }
@@ -94,19 +94,16 @@ namespace Wellevio.Dao
                 g_ChnPinYinDic = Utility.GetPinYinDatabase("/Res/UnicodeToPinYin.dat");
             }
 
-            char chNameElement;
-
             foreach (char ch in name)
             {
-                chNameElement = ch;
                 // 如果是汉字
-                if (g_ChnPinYinDic.ContainsKey(chNameElement))
+                if (g_ChnPinYinDic.ContainsKey(ch))
                 {
-                    pinyin += g_ChnPinYinDic[chNameElement];
+                    pinyin += g_ChnPinYinDic[ch];
                 }
                 else
                 {
-                    pinyin += chNameElement;
+                    pinyin += ch;
                 }
             }
 

@@ -21,15 +21,7 @@ namespace Wellevio.Dao
             TotalMailNum = 0;
             TotalPageNum = 0;
 
-            SysConfig cfg = new SysConfig();
-            if (cfg != null)
-            {
-                MailNumInPage = cfg.GetShowNum();
-            }
-            else
-            {
-                MailNumInPage = 20;
-            }
+            MailNumInPage = new SysConfig().GetShowNum();
             CurPageIdx = 0;
         }
 
@@ -171,7 +163,7 @@ namespace Wellevio.Dao
         private List<Mail> SendingList;
         private List<Mail> DeletedList;
         public string CurAccount { get; set; }
-        private MailManager MailService;
+        private MailManager MailMgr;
         private AccountMailPage MailPages;
 
         private static MailDao g_AllMailDao = null;
@@ -186,7 +178,7 @@ namespace Wellevio.Dao
             DraftList = null;
             SendedList = null;
             DeletedList = null;
-            MailService = MailManager.GetInstance();
+            MailMgr = MailManager.GetInstance();
             MailPages = AccountMailPage.GetAccountMailPageInstance(account);
             LoadMailsOfAccount();
         }
@@ -289,21 +281,18 @@ namespace Wellevio.Dao
 
         public bool GotoPrePageOfBox(MailBox mb)
         {
-            bool retVal = true;
             MailboxPage cfg = MailPages.GetMailboxPageCfg(mb);
             cfg.PrevPage();
             
-            return retVal;
+            return true;
         }
 
         public bool GotoNextPageOfBox(MailBox mb)
         {
-            bool retVal = true;
-
             MailboxPage cfg = MailPages.GetMailboxPageCfg(mb);
             cfg.NextPage();
 
-            return retVal;
+            return true;
         }
 
         public int GetMailNumOfBox(MailBox mb)
@@ -496,10 +485,6 @@ namespace Wellevio.Dao
                 return rtnList;
             }
             cfg = MailPages.GetMailboxPageCfg(mb);
-            if (rtnList == null)
-            {
-                return null;
-            }
 
             if (cfg.TotalMailNum != rtnList.Count)
             {
@@ -511,13 +496,12 @@ namespace Wellevio.Dao
 
         private bool LoadMailListFromDB(ref List<Mail> mailList, MailBox mb)
         {
-            bool retVal = true;
-            if (MailService == null)
+            if (MailMgr == null)
             {
                 return false;
             }
-            MailService.GetMailList(ref mailList, mb);
-            return retVal;
+            MailMgr.GetMailList(ref mailList, mb);
+            return true;
         }
 
         private Mail GetMailItemByID(List<Mail> list, string mailID)
@@ -547,16 +531,16 @@ namespace Wellevio.Dao
                 inbox = MailBox.MailList;
             }
 
-            List<Mail> desktop = GetListOfBox(inbox);
-            if (desktop == null)
+            List<Mail> mailList = GetListOfBox(inbox);
+            if (mailList == null)
             {
                 return false;
             }
 
-            Mail mail = GetMailItemByID(desktop, mailID);
+            Mail mail = GetMailItemByID(mailList, mailID);
             if (mail != null)
             {
-                desktop.Remove(mail);
+                mailList.Remove(mail);
                 return true;
             }
             return false;
@@ -570,8 +554,7 @@ namespace Wellevio.Dao
                 return null;
             }
 
-            Mail mail = GetMailItemByID(tmp, mailID);
-            return mail;
+            return GetMailItemByID(tmp, mailID);
 
         }
 
@@ -648,13 +631,13 @@ namespace Wellevio.Dao
             bool retVal = true;
 
 
-            if (MailService == null)
+            if (MailMgr == null)
             {
                 return false;
             }
 
             MailBox inbox = (mb == MailBox.UnRead) ? MailBox.MailList : mb;
-            if (retVal = MailService.RemoveMail(mailId, inbox))
+            if (retVal = MailMgr.RemoveMail(mailId, inbox))
             {
                 retVal = DeleteMailFromMBoxList(inbox, mailId);
                 foreach (MailDao dao in OtherMailDaos())
@@ -668,14 +651,14 @@ namespace Wellevio.Dao
 
         private bool SetMailReadFlag(MailBox mb, string mailId, bool bSetReaded)
         {
-            if (MailService == null)
+            if (MailMgr == null)
             {
                 return false;
             }
 
             MailBox inbox = (mb == MailBox.UnRead) ? MailBox.MailList : mb;
 
-            MailService.SetRead(mailId, bSetReaded, inbox);
+            MailMgr.SetRead(mailId, bSetReaded, inbox);
 
             SetCacheMailInListReadFlag(inbox, mailId, bSetReaded);
 
@@ -717,7 +700,7 @@ namespace Wellevio.Dao
             MailBox inbox = (srcBox == MailBox.UnRead) ? MailBox.MailList : srcBox;
             MailBox outbox = (destBox == MailBox.UnRead) ? MailBox.MailList : destBox;
 
-            if (MailService == null)
+            if (MailMgr == null)
             {
                 retVal = false;
             }
@@ -740,7 +723,7 @@ namespace Wellevio.Dao
                 }
                 else
                 {
-                    if (retVal = MailService.MoveMail(mailId, inbox, outbox))
+                    if (retVal = MailMgr.MoveMail(mailId, inbox, outbox))
                     {
                         DeleteMailFromMBoxList(inbox, mailId);
                         InsertMailToMBoxList(outbox, mail);
@@ -802,7 +785,7 @@ namespace Wellevio.Dao
             }
 
             bool retVal = true;
-            if (MailService == null)
+            if (MailMgr == null)
             {
                 retVal = false;
             }
@@ -810,7 +793,7 @@ namespace Wellevio.Dao
             {
                 retVal = true;
             }
-            else if (retVal = MailService.SaveMailToBoxDB(mail, destBox))
+            else if (retVal = MailMgr.SaveMailToBoxDB(mail, destBox))
             {
                 InsertMailToMBoxList(destBox, mail);
             }
@@ -822,12 +805,12 @@ namespace Wellevio.Dao
 
         public bool SaveReadMailContent(Mail mail, MailBox destBox)
         {
-            if (MailService == null)
+            if (MailMgr == null)
             {
                 return false;
             }
 
-            return MailService.SaveMail(mail, destBox);
+            return MailMgr.SaveMail(mail, destBox);
         }
 
         public static MailDao GetMailDaoInstance(string account)

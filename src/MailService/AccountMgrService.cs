@@ -57,8 +57,7 @@ namespace Wellevio.MailService
 
             g_AccMgrService = new AccountMgrService();
             g_AccMgrService.Canceled = false;
-            if (g_AccMgrService != null
-                && Utility.WellevioState.ServerIP != null)
+            if (Utility.WellevioState.ServerIP != null)
             {
                 g_AccMgrService.ServerIP = Utility.WellevioState.ServerIP;
                 if (Utility.WellevioState.JsessionId != null)
@@ -141,7 +140,7 @@ namespace Wellevio.MailService
                 NELog.LogMsg(LogLevel.INFO, string.Format("Sending Http reuqest:{0}.\n", MaskPasswords(xmlCommand)));
 
                 stream.Write(dataToSend, 0, dataToSend.Length);
-                stream.Close(); ;
+                stream.Close();
 
                 req.BeginGetResponse(callback.Invoke, req);
             }

@@ -134,7 +134,7 @@ namespace Wellevio.MailService
        /// <summary>
        /// 是否附件预览
        /// </summary>
-       private bool IsAattatchmentPreview;
+       private bool IsAttatchmentPreview;
         #endregion
 
         #region "Method"
@@ -217,8 +217,8 @@ namespace Wellevio.MailService
             }
             else
             {
-                string HttpLoginString = string.Format("http://{0}/{1}", serverip, LOGIN_URI);
-                HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+                string uriString = string.Format("http://{0}/{1}", serverip, LOGIN_URI);
+                HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
                 request.Method = "POST";
                 request.BeginGetRequestStream(this.HandShakeRequestReady, request);
             }
@@ -285,7 +285,7 @@ namespace Wellevio.MailService
                 StreamReader readStream = new StreamReader(stream);
                 string resultstr = readStream.ReadToEnd();
                 this.Id = ParserId(resultstr);//从服务器返回xml中获得id
-                this.JSessionId = PaserSessionId(response.Headers["set-cookie"]);
+                this.JSessionId = ParserSessionId(response.Headers["set-cookie"]);
 
                 Utility.WellevioState.JsessionId = this.JSessionId;
                 Utility.WellevioState.Id = this.Id;
@@ -315,7 +315,7 @@ namespace Wellevio.MailService
         /// </summary>
         /// <param name="str">含sessionid的头</param>
         /// <returns>返回sessionid</returns>
-        private string PaserSessionId(string str)
+        private string ParserSessionId(string str)
         {
             string[] strs = str.Split(';');
             string[] ids = strs[0].Split('=');
@@ -346,7 +346,7 @@ namespace Wellevio.MailService
                 args.States = States.Sending;
                 this.Send(null, args);
             }
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"get\" id=\"{0}\">", Utility.WellevioState.Id) +
                           "<send>" + string.Format("<msg sz=\"{0}\">",1024)+
                           "<hdp><dsc n=\"Mime-Version\">1.0</dsc>" +
@@ -358,7 +358,7 @@ namespace Wellevio.MailService
                           "</hdp>" +
                           string.Format("<bd>{0}</bd>", Utility.ConvertSubjectOrContentToSendFormat(mail .Body))+ GetAttatchmentUri(mail.AttatchmentList,false) +"</msg></send></iq>";
             this.Command = body;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.SendMailRequestReady, request);
         }
@@ -404,7 +404,7 @@ namespace Wellevio.MailService
                 args.States = States.Sending;
                 this.Send(null, args);
             }
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"get\" id=\"{0}\">", Utility.WellevioState.Id) +
                           string.Format("<forward mid=\"{0}\">", MailManager.ParserMailUID(mail.ForwardUID)[0]) +
                           string.Format("<msg sz=\"{0}\">", 1024) +
@@ -417,7 +417,7 @@ namespace Wellevio.MailService
                           "</hdp>" +
                           string.Format("<bd t=\"text/plain\">{0}</bd>", Utility.ConvertSubjectOrContentToSendFormat(mail.Body)) + GetAttatchmentUri(mail.AttatchmentList,true) + "</msg></forward></iq>";
             this.Command = body;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.SendMailRequestReady, request);
         }
@@ -511,13 +511,13 @@ namespace Wellevio.MailService
                 args.States = States.Searching;
                 this.Search(null, args);
             }
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"get\" id=\"{0}\">", Utility.WellevioState.Id) +
                           string.Format("<qr ver=\"2.0\" t=\"search\" limit=\"{0}\">", mailcount)+
                           "<ord desc=\"true\">date</ord></qr></iq>";
             this.Command = body;
 
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.SearchMailRequestReady, request);
         }
@@ -615,11 +615,11 @@ namespace Wellevio.MailService
                 args.States = States.Reading;
                 this.Read(null, args);
             }
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"get\" id=\"{0}\">", Utility.WellevioState.Id) +
                           "<fetch seen=\"false\"><op t=\"bd\"/><pg>1</pg>" + string.Format("<it t=\"mid\" v=\"{0}\"/>", strs[0]) + "</fetch></iq>";
             this.Command = body;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.ReadMailRequestReady, request);
         }
@@ -733,11 +733,11 @@ namespace Wellevio.MailService
                 this.ReadHeader(null, args);
                 return;
             }
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"get\" id=\"{0}\">", Utility.WellevioState.Id) +
                           "<fetch seen=\"false\" nc=\"true\"><op t=\"bd\"/>" + string.Format("<it t=\"mid\" v=\"{0}\"/>", mailUid) + "</fetch></iq>";
             this.Command = body;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.GetMailHeaderRequestReady, request);
         }
@@ -838,11 +838,11 @@ namespace Wellevio.MailService
                 args.States = States.Closing;
                 this.Close(null, args);
             }
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"set\" id=\"{0}\">", Utility.WellevioState.Id) +
                           "<logout></logout></iq>";
             this.Command = body;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.LogOutRequestReady, request);
         }
@@ -946,7 +946,7 @@ namespace Wellevio.MailService
             if (e.Error == null && null != e.Result)
             {
                 List<string> linkaddrs = new List<string>();
-                this.PaserLink(e.Result, ref linkaddrs);
+                this.ParserLink(e.Result, ref linkaddrs);
                 this.ServerIP = linkaddrs[2];
                 SyncContext.Post(this.Callback, this.ServerIP);
             }
@@ -961,7 +961,7 @@ namespace Wellevio.MailService
         /// </summary>
         /// <param name="link"></param>
         /// <param name="linkaddrs"></param>
-        private void PaserLink(string link,ref List<string> linkaddrs)
+        private void ParserLink(string link,ref List<string> linkaddrs)
         {
             char[] erase = new char[] { '\r', '\n' };
             string[] str = link.Trim(erase).Split(';'); //服务器名;概率;IP地址;端口
@@ -1181,7 +1181,7 @@ namespace Wellevio.MailService
                     }
                     else if(xdoc.Root.Attribute("code")!=null)
                     {
-                        errorid = errorid = xdoc.Root.Attribute("code").Value;
+                        errorid = xdoc.Root.Attribute("code").Value;
                     }
                     else if (xdoc.Root.Element("err") != null)
                     {
@@ -1299,8 +1299,7 @@ namespace Wellevio.MailService
             string body = string.Format("<iq type=\"set\" id=\"{0}\">", Utility.GetRandomId(10)) +
                           string.Format("<phone psnumber=\"{0}\"/>", phonenumber) + "</iq>";
             this.Command = body;
-            string HttpLoginString = BINDING_URI;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(BINDING_URI, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.GetVerCodeRequestReady, request);   
         }
@@ -1421,8 +1420,7 @@ namespace Wellevio.MailService
             
             this.Command = body;
             
-            string HttpLoginString = BINDING_URI;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(BINDING_URI, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.BindingMailRequestReady, request);
         }
@@ -1502,13 +1500,13 @@ namespace Wellevio.MailService
             }
 
             string time = DateTime.FromFileTime(Convert.ToInt64(datetime)).ToString("yyyy-MM-ddTHH:mm:ss");
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"get\" id=\"{0}\">", Utility.WellevioState.Id) +
                           "<qr ver=\"2.0\" t=\"search\">" + string.Format("<prd start=\"{0}\"/>", time) +
                           "</qr></iq>";
             this.Command = body;
 
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.SearchNewMailRequestReady, request);
         }
@@ -1609,19 +1607,19 @@ namespace Wellevio.MailService
             }
             else
             {
-                string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+                string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
                 string body = string.Format("<iq t=\"set\" id=\"{0}\">", Utility.WellevioState.Id) +
                               "<act t=\"mv\">" + string.Format("<it t=\"mb\" v=\"{0}\">",mailbox) +
                               string.Format("<it t=\"mid\" v=\"{0}\"/>", mailid) + "</it></act></iq>";
                 this.Command = body;
 
-                HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+                HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
                 request.Method = "POST";
-                request.BeginGetRequestStream(this.MailSelectedRequestReady, request);
+                request.BeginGetRequestStream(this.MoveSelectedMailRequestReady, request);
             }
         }
 
-        private void MailSelectedRequestReady(IAsyncResult result)
+        private void MoveSelectedMailRequestReady(IAsyncResult result)
         {
             try
             {
@@ -1639,7 +1637,7 @@ namespace Wellevio.MailService
                 calldata.Write(sendXmlBuffer, 0, sendXmlBuffer.Length);
                 calldata.Close();
                 //开始接收反馈内容
-                request.BeginGetResponse(this.MailSelectedResponse, request);
+                request.BeginGetResponse(this.MoveSelectedMailResponse, request);
             }
             catch (Exception ex)
             {
@@ -1653,7 +1651,7 @@ namespace Wellevio.MailService
             }
         }
 
-        private void MailSelectedResponse(IAsyncResult result)
+        private void MoveSelectedMailResponse(IAsyncResult result)
         {
             try
             {
@@ -1734,13 +1732,13 @@ namespace Wellevio.MailService
                 args.States = States.Downloading;
                 this.Download(null, args);
             }
-            IsAattatchmentPreview = false;
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            IsAttatchmentPreview = false;
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"si\" id=\"{0}\">", Utility.WellevioState.Id)+string.Format("<si sid=\"{0}\" t=\"get\">",Utility.GetRandomId(10));
             body += string.Format("<fl uri=\"{0}\"/>",attachmentUri);//附件uri
             body += "</si></iq>";
             this.Command = body;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.DownloadAttatchmentRequestReady, request);
         }
@@ -1757,13 +1755,13 @@ namespace Wellevio.MailService
                 args.States = States.Downloading;
                 this.Download(null, args);
             }
-            IsAattatchmentPreview = true;
-            string HttpLoginString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
+            IsAttatchmentPreview = true;
+            string uriString = string.Format("http://{0}/{1}{2}", Utility.WellevioState.ServerIP, MAILACTION_URI, Utility.WellevioState.JsessionId);
             string body = string.Format("<iq t=\"si\" id=\"{0}\">", Utility.WellevioState.Id) + string.Format("<si sid=\"{0}\" t=\"get\">", Utility.GetRandomId(10));
             body += string.Format("<fl preview=\"true\" uri=\"{0}\"/>", attachmentUri);//附件uri
             body += "</si></iq>";
             this.Command = body;
-            HttpWebRequest request = WebRequest.Create(new Uri(HttpLoginString, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(uriString, UriKind.Absolute)) as HttpWebRequest;
             request.Method = "POST";
             request.BeginGetRequestStream(this.DownloadAttatchmentRequestReady, request);
         }
@@ -1816,7 +1814,7 @@ namespace Wellevio.MailService
                 WebResponse response = request.EndGetResponse(result);
                 Stream stream = response.GetResponseStream();
                 AttatchmentBody body = new AttatchmentBody();
-                body.IsPreviewType = IsAattatchmentPreview;
+                body.IsPreviewType = IsAttatchmentPreview;
                 int errorid = 0;
                 if ((errorid = this.ParserAttatchment(stream,ref body)) > 0)
                 {

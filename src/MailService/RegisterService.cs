@@ -50,9 +50,7 @@ namespace Wellevio.MailService
 
             NELog.LogMsg(LogLevel.INFO, String.Format("Getting verify code:{0}", xml));
 
-            string Uri = REGBIND_URI;
-
-            HttpWebRequest request = WebRequest.Create(new Uri(Uri, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(REGBIND_URI, UriKind.Absolute)) as HttpWebRequest;
 
             request.Method = "POST";
 
@@ -81,10 +79,10 @@ namespace Wellevio.MailService
                 NELog.LogMsg(LogLevel.DEBUG, String.Format("Sending getcode request failed:{0}", ex.ToString()));
                 if (OnGetVerifyCode != null)
                 {
-                    EventHandlersArgs params1 = new EventHandlersArgs();
-                    params1.States = States.Failed;
-                    params1.ErrCode = ErrCode.ERR_POST_HTTPREQ;
-                    OnGetVerifyCode(null, params1);
+                    EventHandlersArgs args = new EventHandlersArgs();
+                    args.States = States.Failed;
+                    args.ErrCode = ErrCode.ERR_POST_HTTPREQ;
+                    OnGetVerifyCode(null, args);
                 }
 
             }
@@ -98,9 +96,9 @@ namespace Wellevio.MailService
 
                 WebResponse response = request.EndGetResponse(result);
 
-                Stream stram = response.GetResponseStream();
+                Stream stream = response.GetResponseStream();
 
-                StreamReader reader = new StreamReader(stram);
+                StreamReader reader = new StreamReader(stream);
 
                 string resultStr = reader.ReadToEnd();
 
@@ -112,10 +110,10 @@ namespace Wellevio.MailService
                 NELog.LogMsg(LogLevel.DEBUG, String.Format("Get getcode response failed:{0}", ex.ToString()));
                 if (OnGetVerifyCode != null)
                 {
-                    EventHandlersArgs params1 = new EventHandlersArgs();
-                    params1.States = States.Failed;
-                    params1.ErrCode = ErrCode.ERR_GET_RESPONSE;
-                    OnGetVerifyCode(null, params1);
+                    EventHandlersArgs args = new EventHandlersArgs();
+                    args.States = States.Failed;
+                    args.ErrCode = ErrCode.ERR_GET_RESPONSE;
+                    OnGetVerifyCode(null, args);
                 }
             }
         }
@@ -128,14 +126,14 @@ namespace Wellevio.MailService
                 byte[] byteArray = Encoding.UTF8.GetBytes(result);
                 MemoryStream stream = new MemoryStream(byteArray, 0, byteArray.Length);
 
-                XDocument xert = XDocument.Load(stream);
-                if (xert.Root.Attribute("type").Value == "ok")
+                XDocument doc = XDocument.Load(stream);
+                if (doc.Root.Attribute("type").Value == "ok")
                 {
                     errcode = 0;
                 }
                 else
                 {
-                    XElement errEle = xert.Root.Element("error");
+                    XElement errEle = doc.Root.Element("error");
                     errcode = Int32.Parse(errEle.Attribute("errorcode").Value);
                 }
             }
@@ -148,18 +146,18 @@ namespace Wellevio.MailService
 
             if (OnGetVerifyCode != null)
             {
-                EventHandlersArgs params1 =  new EventHandlersArgs();
+                EventHandlersArgs args =  new EventHandlersArgs();
                 if (errcode == 0)
                 {
-                    params1.States = States.Success;
+                    args.States = States.Success;
                 }
                 else
                 {
-                    params1.States = States.Failed;
-                    params1.ErrCode = errcode;
+                    args.States = States.Failed;
+                    args.ErrCode = errcode;
                 }
 
-                OnGetVerifyCode(null, params1);
+                OnGetVerifyCode(null, args);
             }
         }
 
@@ -213,9 +211,7 @@ namespace Wellevio.MailService
 
             NELog.LogMsg(LogLevel.INFO, String.Format("Sending bind request, mode:{0}", bindmode));
 
-            string Uri = REGBIND_URI;
-
-            HttpWebRequest request = WebRequest.Create(new Uri(Uri, UriKind.Absolute)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(new Uri(REGBIND_URI, UriKind.Absolute)) as HttpWebRequest;
 
             request.Method = "POST";
 
@@ -226,11 +222,11 @@ namespace Wellevio.MailService
         {
             if (OnRegCancel != null)
             {
-                if (Canceled == true)
+                if (Canceled)
                 {
-                    EventHandlersArgs params1 = new EventHandlersArgs();
-                    params1.States = States.Canceled;
-                    OnRegCancel(null, params1);
+                    EventHandlersArgs args = new EventHandlersArgs();
+                    args.States = States.Canceled;
+                    OnRegCancel(null, args);
                     return;
                 }
             }
@@ -254,10 +250,10 @@ namespace Wellevio.MailService
                 NELog.LogMsg(LogLevel.DEBUG, String.Format("Send bind request failed :{0}", ex.ToString()));
                 if (OnRegBindAccount != null)
                 {
-                    EventHandlersArgs params1 = new EventHandlersArgs();
-                    params1.States = States.Failed;
-                    params1.ErrCode = ErrCode.ERR_POST_HTTPREQ;
-                    OnRegBindAccount(null, params1);
+                    EventHandlersArgs args = new EventHandlersArgs();
+                    args.States = States.Failed;
+                    args.ErrCode = ErrCode.ERR_POST_HTTPREQ;
+                    OnRegBindAccount(null, args);
                 }
 
             }
@@ -267,11 +263,11 @@ namespace Wellevio.MailService
         {
             if (OnRegCancel != null)
             {
-                if (Canceled == true)
+                if (Canceled)
                 {
-                    EventHandlersArgs params1 = new EventHandlersArgs();
-                    params1.States = States.Canceled;
-                    OnRegCancel(null, params1);
+                    EventHandlersArgs args = new EventHandlersArgs();
+                    args.States = States.Canceled;
+                    OnRegCancel(null, args);
                     return;
                 }
             }
@@ -282,9 +278,9 @@ namespace Wellevio.MailService
 
                 WebResponse response = request.EndGetResponse(result);
 
-                Stream stram = response.GetResponseStream();
+                Stream stream = response.GetResponseStream();
 
-                StreamReader reader = new StreamReader(stram);
+                StreamReader reader = new StreamReader(stream);
 
                 string resultStr = reader.ReadToEnd();
 
@@ -298,10 +294,10 @@ namespace Wellevio.MailService
                 NELog.LogMsg(LogLevel.DEBUG, String.Format("Get bind response failed :{0}", ex.ToString()));
                 if (OnRegBindAccount != null)
                 {
-                    EventHandlersArgs params1 = new EventHandlersArgs();
-                    params1.States = States.Failed;
-                    params1.ErrCode = ErrCode.ERR_GET_RESPONSE;
-                    OnRegBindAccount(null, params1);
+                    EventHandlersArgs args = new EventHandlersArgs();
+                    args.States = States.Failed;
+                    args.ErrCode = ErrCode.ERR_GET_RESPONSE;
+                    OnRegBindAccount(null, args);
                 }
 
             }
@@ -315,19 +311,19 @@ namespace Wellevio.MailService
                 byte[] byteArray = Encoding.UTF8.GetBytes(result);
                 MemoryStream stream = new MemoryStream(byteArray, 0, byteArray.Length);
 
-                XDocument xert = XDocument.Load(stream);
+                XDocument doc = XDocument.Load(stream);
 
-                if (xert.Root.Attribute("type").Value == "ok")
+                if (doc.Root.Attribute("type").Value == "ok")
                 {
                     //if bindmode is auto, change bind email using the response 
                     errcode = 0;
 
                     if (BindMode == 2)
                     {
-                        string account = xert.Root.Attribute("account").Value;
+                        string account = doc.Root.Attribute("account").Value;
                         BindMail = account + "@163.com";
 
-                        Passwd = xert.Root.Attribute("password").Value;
+                        Passwd = doc.Root.Attribute("password").Value;
                     }
 
                     //Save config info to user config file
@@ -336,7 +332,7 @@ namespace Wellevio.MailService
                 }
                 else
                 {
-                    XElement errEle = xert.Root.Element("error");
+                    XElement errEle = doc.Root.Element("error");
                     errcode = Int32.Parse(errEle.Attribute("errorcode").Value);
                 }
             }
@@ -348,18 +344,18 @@ namespace Wellevio.MailService
             
             if (OnRegBindAccount != null)
             {
-                EventHandlersArgs params1 =  new EventHandlersArgs();
+                EventHandlersArgs args =  new EventHandlersArgs();
                 if (errcode == 0)
                 {
-                    params1.States = States.Success;
+                    args.States = States.Success;
                 }
                 else
                 {
-                    params1.States = States.Failed;
-                    params1.ErrCode = errcode;
+                    args.States = States.Failed;
+                    args.ErrCode = errcode;
                 }
 
-                OnRegBindAccount(null, params1);
+                OnRegBindAccount(null, args);
             }
         }
 
@@ -367,7 +363,7 @@ namespace Wellevio.MailService
         //This function is called only when register successed
         private void SaveBindedMailInfo()
         {
-            Wellevio.XMLDB.SysConfig configXml = ((App)(Application.Current)).mXmlCfg ;
+            Wellevio.XMLDB.SysConfig configXml = ((App)Application.Current).mXmlCfg;
 
             configXml.SetPhoneNum(PhoneNo);
 

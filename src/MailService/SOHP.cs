@@ -138,7 +138,7 @@ namespace Wellevio.MailService
             if (e.Error == null && e.Result != null)
             {
                 List<string> linkaddrs = new List<string>();
-                PaserLink(e.Result, ref linkaddrs);                                                             
+                ParserLink(e.Result, ref linkaddrs);                                                             
                 SyncContext.Post(Callback, linkaddrs[2]);
             }
             else
@@ -147,7 +147,7 @@ namespace Wellevio.MailService
             }
         }
 
-        private void PaserLink(string link, ref List<string> linkaddrs)
+        private void ParserLink(string link, ref List<string> linkaddrs)
         {
             string[] linkinfos = link.Split(';');         
             for (int i = 0; i < linkinfos.Length; i++)
@@ -208,10 +208,10 @@ namespace Wellevio.MailService
                     Close(null, ee);
                 return;
             }
-            EventHandlersArgs eOKK = new EventHandlersArgs();
-            eOKK.States = States.Success;
+            EventHandlersArgs args = new EventHandlersArgs();
+            args.States = States.Success;
             if (Close != null)
-                Close(null, eOKK);
+                Close(null, args);
         }
 
         //步骤四：发送消息

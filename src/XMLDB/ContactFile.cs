@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.IO;
 using System.IO.IsolatedStorage;
-using Wellevio.XMLDB;
 
 namespace Wellevio.XMLDB
 {

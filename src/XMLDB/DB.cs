@@ -34,7 +34,7 @@ namespace Wellevio.XMLDB
 
                 _XML.OpenXML();
 
-                if (!_XML.IsFileExit) //判断是否已经存在该文件
+                if (!_XML.IsFileExist) //判断是否已经存在该文件
                 {
                     _XML.RootNode(@"DB");
                     object hNode = _XML.Node(@"Count");
@@ -268,7 +268,6 @@ namespace Wellevio.XMLDB
                 nodes = _XML.GetNodes(@"Row", strCondition[0].Trim(), strCondition[1].Trim());
                 for (int j = 0; j < _XML.GetNodesCount(nodes); ++j)
                 {
-                    DBRow _DBRow = new DBRow();
                     for (int i = 0; i < columnlist.Length; ++i)
                     {
                         string[] strCondition2 = columnlist[i].Split('=');
@@ -305,8 +304,7 @@ namespace Wellevio.XMLDB
                 for (int i = 1; i < strTemp2Split.Length; ++i)
                 {
                     string[] strCondition2 = strTemp2Split[i].Split('=');
-                    object l_node = _XML.GetNodes(nodes, strCondition2[0], strCondition2[1]);
-                    nodes = l_node;
+                    nodes = _XML.GetNodes(nodes, strCondition2[0], strCondition2[1]);
                 }
 
                 for (int j = 0; j < _XML.GetNodesCount(nodes); ++j)
@@ -336,13 +334,13 @@ namespace Wellevio.XMLDB
             _XML.DeleteXML(db);
         }
 
-        public bool IsDBExit(string db)
+        public bool IsDBExist(string db)
         {
             if (db.IndexOf(".xdb") <= 0)
             {
                 db = db + ".xdb";
             }
-            return _XML.IsXMLExit(db);
+            return _XML.IsXMLExist(db);
         }
 
         public int GetRowCount()

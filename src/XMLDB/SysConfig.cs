@@ -9,7 +9,7 @@ namespace Wellevio.XMLDB
             m_XmlConfig = new XML();
             m_XmlConfig.FileName = s_CfgFileName;
             m_XmlConfig.OpenXML();
-            if (!m_XmlConfig.IsFileExit)
+            if (!m_XmlConfig.IsFileExist)
             {
                 m_XmlConfig.RootNode("root");
             }

@@ -16,7 +16,7 @@ namespace Wellevio.XMLDB
     {
         IsolatedStorageFile _isf;
         public string FileName { get; set; }
-        public bool IsFileExit { get; internal set; }
+        public bool IsFileExist { get; internal set; }
         public IsolatedStorageFileStream mFileStream { get; set; }
         public XML()
         {
@@ -30,16 +30,12 @@ namespace Wellevio.XMLDB
                 if (_isf.FileExists(FileName))
                 {
                     mFileStream = new IsolatedStorageFileStream(FileName, FileMode.Open, FileAccess.ReadWrite, _isf);
-                    byte[] data = new byte[mFileStream.Length];
-                    mFileStream.Read(data, 0, data.Length);
-                    System.Text.Encoding.UTF8.GetString(data, 0, data.Length);
-                    mFileStream.Seek(0, SeekOrigin.Begin);
-                    IsFileExit = true;
+                    IsFileExist = true;
                 }
                 else
                 {
                     mFileStream = new IsolatedStorageFileStream(FileName, FileMode.Create, FileAccess.ReadWrite, _isf);
-                    IsFileExit = false;
+                    IsFileExist = false;
                 }
 
                 if (mFileStream != null)
@@ -487,21 +483,21 @@ namespace Wellevio.XMLDB
                 
                 mFileStream.Seek(0, SeekOrigin.Begin);
                 XDocument xmlDocument = XDocument.Load(mFileStream);  //载入
-                XElement node2 = xmlDocument.Root;
-                XElement node3 = xmlDocument.Root;
+                XElement current = xmlDocument.Root;
+                XElement parent = xmlDocument.Root;
                 string[] splitString = namepath.Split('.');
                 foreach (string s in splitString)
                 {
-                    node3 = node2;
+                    parent = current;
 
-                    node2 = node2.Element(s);
-                    if (node2 == null)
+                    current = current.Element(s);
+                    if (current == null)
                     {
                         if (bNeedCreate)
                         { 
                             node = new XElement(s);
-                            node3.Add(node);
-                            node2 = node;
+                            parent.Add(node);
+                            current = node;
                         }
                         else
                         {
@@ -510,7 +506,7 @@ namespace Wellevio.XMLDB
                         }
                     }
                 }
-                node = node2;
+                node = current;
                
                 if (bNeedCreate)
                 {
@@ -534,22 +530,22 @@ namespace Wellevio.XMLDB
 
                 mFileStream.Seek(0, SeekOrigin.Begin);
                 XDocument xmlDocument = XDocument.Load(mFileStream);  //载入
-                XElement node2 = xmlDocument.Root;
-                XElement node3 = xmlDocument.Root;
+                XElement current = xmlDocument.Root;
+                XElement parent = xmlDocument.Root;
                 string[] splitString = namepath.Split('.');
                 foreach (string s in splitString)
                 {
-                    node3 = node2;
+                    parent = current;
 
-                    node2 = node2.Element(s);
-                    if (node2 == null)
+                    current = current.Element(s);
+                    if (current == null)
                     {
                             node = new XElement(s);
-                            node3.Add(node);
-                            node2 = node;
+                            parent.Add(node);
+                            current = node;
                     }
                 }
-                node = node2;
+                node = current;
                 if (node != null)
                 {
                     node.SetValue(value);
@@ -671,7 +667,7 @@ namespace Wellevio.XMLDB
         /// </summary>
         /// <param name="xml"></param>
         /// <returns></returns>
-        public bool IsXMLExit(string xml)
+        public bool IsXMLExist(string xml)
         {
             try
             {
@@ -683,7 +679,7 @@ namespace Wellevio.XMLDB
             }
             catch (Exception exp)
             {
-                NELog.GetInstance().Write(LogLevel.ERROR, "IsXMLExitError:" + exp.ToString());
+                NELog.GetInstance().Write(LogLevel.ERROR, "IsXMLExistError:" + exp.ToString());
                 return false;
             }
             return false;

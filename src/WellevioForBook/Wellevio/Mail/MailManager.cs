@@ -239,7 +239,7 @@ namespace Wellevio
         private void DeleteMailDB(MailBox mb)
         {
             string dbName = GetDBNameOfMailbox(mb);
-            if (_DB.IsDBExit(UserFolderName + "/" + dbName))
+            if (_DB.IsDBExist(UserFolderName + "/" + dbName))
             {
                 _DB.DestroyDB(UserFolderName + "/" + dbName);
             }
@@ -251,7 +251,7 @@ namespace Wellevio
         private bool CreateMailDB(MailBox mb)
         {
             string dbName = UserFolderName + "/" + GetDBNameOfMailbox(mb);
-            if (!_DB.IsDBExit(dbName))
+            if (!_DB.IsDBExist(dbName))
             {
                 if (_DB.CreateDB(dbName))
                 {
@@ -536,7 +536,7 @@ namespace Wellevio
         /// </summary>
         public bool IsMailDBExit(MailBox mb)
         {
-            if (_DB.IsDBExit(UserFolderName + "/" + GetDBNameOfMailbox(mb)))
+            if (_DB.IsDBExist(UserFolderName + "/" + GetDBNameOfMailbox(mb)))
             {
                 return true;
             }
@@ -608,7 +608,7 @@ namespace Wellevio
                 {
                     mbCur = MailBox.MailList;
                 }
-                if (this._DB.IsDBExit((MainUserFolderName + "/" + s + "/" + GetDBNameOfMailbox(mbCur))))
+                if (this._DB.IsDBExist((MainUserFolderName + "/" + s + "/" + GetDBNameOfMailbox(mbCur))))
                 {
                     this.UserFolderName = MainUserFolderName + "/" + s;
                     GetMailListFromDB(ref mailList, mb);
