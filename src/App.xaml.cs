@@ -38,9 +38,9 @@ namespace Wellevio
         /// </summary>
         public object GetObjectFromSafePlace(string szID)
         {
-            System.Collections.Generic.IDictionary<string, object> retVal = PhoneApplicationService.Current.State;
-            if (retVal.ContainsKey(szID))
-                return retVal[szID];
+            System.Collections.Generic.IDictionary<string, object> state = PhoneApplicationService.Current.State;
+            if (state.ContainsKey(szID))
+                return state[szID];
 
             return null;
         }
@@ -50,18 +50,18 @@ namespace Wellevio
         /// </summary>
         public bool RemoveObjectFromSafePlace(string szID)
         {
-            System.Collections.Generic.IDictionary<string, object> retVal = PhoneApplicationService.Current.State;
-            if (retVal.ContainsKey(szID))
-                return retVal.Remove(szID);
+            System.Collections.Generic.IDictionary<string, object> state = PhoneApplicationService.Current.State;
+            if (state.ContainsKey(szID))
+                return state.Remove(szID);
 
             return false;
         }
 
         public bool CantainObjectInSafePlace(string szID)
         {
-            System.Collections.Generic.IDictionary<string, object> retVal = PhoneApplicationService.Current.State;
+            System.Collections.Generic.IDictionary<string, object> state = PhoneApplicationService.Current.State;
 
-            return retVal.ContainsKey(szID);
+            return state.ContainsKey(szID);
         }
 
         /// <summary>
@@ -69,8 +69,8 @@ namespace Wellevio
         /// </summary>
         public void PutObjectToSafePlace(string szID, object aObject)
         {
-            System.Collections.Generic.IDictionary<string, object> retVal = PhoneApplicationService.Current.State;
-            retVal[szID] = aObject;
+            System.Collections.Generic.IDictionary<string, object> state = PhoneApplicationService.Current.State;
+            state[szID] = aObject;
         }
         #endregion
      

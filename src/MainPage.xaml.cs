@@ -60,18 +60,18 @@ namespace Wellevio
                 string szUser = tboxUser.Text;
                 string szPasswd = tboxPasswd.Password;
 
-                string szLastLoginType = String.Empty;
+                string szLastLoginUser = String.Empty;
                 if (iLastLoginType == 0) {
-                    szLastLoginType = xmlCfg.GetPhoneNum();
+                    szLastLoginUser = xmlCfg.GetPhoneNum();
                 }
                 else {
-                    szLastLoginType = xmlCfg.GetBindedEmail();
+                    szLastLoginUser = xmlCfg.GetBindedEmail();
                 }
 
                 string szSavedPasswd = xmlCfg.GetPassword();
                 string szBindedEmail = xmlCfg.GetBindedEmail();
 
-                if ((!szLastLoginType.Equals(szUser)) || (szBindedEmail.Length <= 0)) {
+                if ((!szLastLoginUser.Equals(szUser)) || (szBindedEmail.Length <= 0)) {
                     MessageBox.Show("账号第一次登陆无法使用离线模式.", "提示", MessageBoxButton.OK);
                     return false;
                 }
@@ -174,7 +174,7 @@ namespace Wellevio
                     SaveContentToXML();
                 });
 
-                // 保存RpmmsState
+                // 保存WellevioStates
                 this.Dispatcher.BeginInvoke(() =>
                 {
                     WellevioStates wellevioState = new WellevioStates();

@@ -55,7 +55,7 @@ namespace Wellevio
 
         private void textBox2_TextChanged_1(object sender, TextChangedEventArgs e)
         {
-            (this.userSIP1).setText(this.textBox2.Text);
+            this.userSIP1.setText(this.textBox2.Text);
 
         }
 

@@ -40,7 +40,7 @@ namespace Wellevio.MailUI
         private MailBox CurMailBox;
 
         // 邮件管理者
-        private MailManager MailService;
+        private MailManager MailMgr;
 
         // 定时器相关变量
         DispatcherTimer _PullMailTimer = null;
@@ -155,11 +155,11 @@ namespace Wellevio.MailUI
         private bool LoginDownloadMailFirst()
         {
 
-            if (null == MailService)
+            if (null == MailMgr)
             {
                 return false;
             }
-            if (!MailService.IsMailDBExit(MailBox.MailList))
+            if (!MailMgr.IsMailDBExist(MailBox.MailList))
             {
                 AccountDao.g_DownAccountsCallback = DownloadAccountsCallback;
                 AccountDao.GetAccountListFromServer();
@@ -168,9 +168,9 @@ namespace Wellevio.MailUI
                     return true;
                 }
                 StartProgressUIChanged();
-                MailService.CreateUserFolder();
+                MailMgr.CreateUserFolder();
                 bIsGettingMail = true;
-                MailService.GetMail(DateTime.Now, UpdateMailCallback);
+                MailMgr.GetMail(DateTime.Now, UpdateMailCallback);
                 return true;
 
             }
@@ -232,7 +232,7 @@ namespace Wellevio.MailUI
         // 获取新邮件
         private bool UpdateNewMails()
         {
-            if (null == MailService)
+            if (null == MailMgr)
             {
                 return false;
             }
@@ -241,9 +241,9 @@ namespace Wellevio.MailUI
                 return true;
             }
             StartProgressUIChanged();
-            String Time = MailService.GetSaveMailDBFileTime(MailBox.MailList);
+            String Time = MailMgr.GetSaveMailDBFileTime(MailBox.MailList);
             bIsGettingMail = true;
-            MailService.GetNewMail(Time, UpdateMailCallback);
+            MailMgr.GetNewMail(Time, UpdateMailCallback);
             return true;
         }
 
@@ -773,7 +773,7 @@ namespace Wellevio.MailUI
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            this.MailService = MailManager.GetInstance();
+            this.MailMgr = MailManager.GetInstance();
 
             if (mNeedRestore)
             {

@@ -332,12 +332,12 @@ namespace Wellevio.MailUI
         {
             if (obj is EventHandlersArgs)
             {
-                EventHandlersArgs oAgr = obj as EventHandlersArgs;
-                if (oAgr.ErrCode != 0 && mCurrentSendingMail != null)
+                EventHandlersArgs oArg = obj as EventHandlersArgs;
+                if (oArg.ErrCode != 0 && mCurrentSendingMail != null)
                 {
-                    NELog.LogMsg(LogLevel.ERROR, String.Format("写邮件 邮件发送失败 错误码:{0}", oAgr.ErrCode));
+                    NELog.LogMsg(LogLevel.ERROR, String.Format("写邮件 邮件发送失败 错误码:{0}", oArg.ErrCode));
                     string szInfo = StringResourceManager.GetString(StringResourceID.SID_SendFailed);
-                    szInfo += ErrCode.GetErrMsgFromCode2(oAgr.ErrCode);
+                    szInfo += ErrCode.GetErrMsgFromCode2(oArg.ErrCode);
 
                     mMailAccessInterfaceForRWMail.DeleteMailFromBox2(mCurrentSendingMail.UID, MailBox.Sending);
                     mCurrentSendingMail = null;
@@ -346,7 +346,7 @@ namespace Wellevio.MailUI
                     mWorking = false;
                 }
 
-                if (oAgr.ErrCode == 0 && mCurrentSendingMail != null)
+                if (oArg.ErrCode == 0 && mCurrentSendingMail != null)
                 {
 
                     mMailAccessInterfaceForRWMail.DeleteMailFromBox2(mCurrentSendingMail.UID, MailBox.Sending);
@@ -484,7 +484,7 @@ namespace Wellevio.MailUI
             }
             else
             {
-                NELog.LogMsg(LogLevel.ERROR, String.Format("写邮件 邮件存失败", new object[0]));
+                NELog.LogMsg(LogLevel.ERROR, "写邮件 邮件存失败");
                 MessageBox.Show(StringResourceManager.GetString(StringResourceID.SID_SaveFailed));
             }
         }

@@ -406,9 +406,9 @@ namespace Wellevio.MultiAccount
             {
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    if (e.ErrCode == 4)
+                    if (e.ErrCode == ErrCode.ERR_GET_RESPONSE)
                     {
-                        e.ErrCode = 403;
+                        e.ErrCode = ErrCode.ERR_NMMP_CODE_403;
                     }
                     ErrCode.ShowCommonErrMessage(e.ErrCode, "操作失败");
                 });

@@ -73,7 +73,7 @@ namespace Wellevio.MultiAccount
                 }
                 else if (e.States == States.Failed)
                 {
-                    ErrCode.ShowCommonErrMessage(e.ErrCode == 4 ? 403 : e.ErrCode, "操作失败");
+                    ErrCode.ShowCommonErrMessage(e.ErrCode == ErrCode.ERR_GET_RESPONSE ? ErrCode.ERR_NMMP_CODE_403 : e.ErrCode, "操作失败");
                 }
             });
         }

@@ -160,7 +160,7 @@ namespace Wellevio
 			{
 				Deployment.Current.Dispatcher.BeginInvoke(delegate
 				{
-					ErrCode.ShowCommonErrMessage(e.ErrCode + 7000, "绑定失败");
+					ErrCode.ShowCommonErrMessage(e.ErrCode + ErrCode.ERR_REG_CODE, "绑定失败");
 				});
 			}
 			if (e.States == States.Success || e.States == States.Failed)

@@ -184,7 +184,7 @@ namespace Wellevio
             }
             else if (e.States == States.Failed)
             {
-                System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() => ErrCode.ShowCommonErrMessage(e.ErrCode + 7000, "绑定失败"));
+                System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() => ErrCode.ShowCommonErrMessage(e.ErrCode + ErrCode.ERR_REG_CODE, "绑定失败"));
             }
             if ((e.States == States.Success) || (e.States == States.Failed))
             {

@@ -232,7 +232,7 @@ namespace Wellevio
             {
                 Deployment.Current.Dispatcher.BeginInvoke(new System.Action(delegate()
                 {
-                    ErrCode.ShowCommonErrMessage(e.ErrCode + 7000, "绑定失败");
+                    ErrCode.ShowCommonErrMessage(e.ErrCode + ErrCode.ERR_REG_CODE, "绑定失败");
                 }));
             }
 
@@ -276,7 +276,7 @@ namespace Wellevio
             {
                 Deployment.Current.Dispatcher.BeginInvoke(new System.Action(delegate()
                 {
-                    ErrCode.ShowCommonErrMessage(e.ErrCode + 7000, "绑定失败");
+                    ErrCode.ShowCommonErrMessage(e.ErrCode + ErrCode.ERR_REG_CODE, "绑定失败");
                 }));
             }
         }

@@ -17,10 +17,10 @@ namespace Wellevio.MailUI.Converter
 
 			if (bhaveatt)
 			{
-				return (Visibility)Visibility.Visible;
+				return Visibility.Visible;
 			}
 
-			return (Visibility)Visibility.Collapsed;
+			return Visibility.Collapsed;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

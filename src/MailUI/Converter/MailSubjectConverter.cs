@@ -11,13 +11,13 @@ namespace Wellevio.MailUI.Converter
         public object Convert(object value, Type targetType, object parameter, 
         System.Globalization.CultureInfo culture)
         {
-            string strstr = value as string;
-            if (strstr != null)
+            string subject = value as string;
+            if (subject != null)
             {
                 char[] c = new char[] { '\r', '\n' };
-                return strstr.Trim().Trim(c);
+                return subject.Trim().Trim(c);
             }
-            return strstr;
+            return subject;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,

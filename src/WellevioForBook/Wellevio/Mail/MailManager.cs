@@ -534,7 +534,7 @@ namespace Wellevio
         /// <summary>
         /// 邮箱是否已经初始化
         /// </summary>
-        public bool IsMailDBExit(MailBox mb)
+        public bool IsMailDBExist(MailBox mb)
         {
             if (_DB.IsDBExist(UserFolderName + "/" + GetDBNameOfMailbox(mb)))
             {
@@ -886,7 +886,7 @@ namespace Wellevio
                 this.UserFolderName = MainUserFolderName + "/" + Utility.ConvertString2Base64(belongMailbox);
             }
 
-            if (IsMailDBExit(MailBox.MailList))
+            if (IsMailDBExist(MailBox.MailList))
             {
                 string savedFolder = SaveMailToIS(mail);
                 if (savedFolder != null)
