@@ -72,8 +72,7 @@ namespace Wellevio
         /// <returns>一个邮件管理器对象</returns>
         public static MailManager GetInstance()
         {
-            MailManager mailmanager = new MailManager();
-            return mailmanager;
+            return new MailManager();
         }
 
         #region 针对本地邮件获取邮件实体
@@ -423,7 +422,7 @@ namespace Wellevio
             parms.Add("Mailbox", ((int)mail.Mailbox).ToString());
             parms.Add("HasDownloaded", mail.HasDownloadedAttatchments);
             parms.Add("BelongMailBox", mail.BelongMailBox);
-            parms.Add("BodyType", ((int)(mail.BodyType)).ToString());
+            parms.Add("BodyType", ((int)mail.BodyType).ToString());
             parms.Add("ForwardUID", mail.ForwardUID);
             if (mail.AttatchmentList != null && mail.AttatchmentList.Count > 0)
             {
@@ -710,12 +709,12 @@ namespace Wellevio
                 EventHandlersArgs args = new EventHandlersArgs();
                 args.States = States.Closed;
                 args.ErrCode = 0;
-                args.Result = string.Format("finish");
+                args.Result = "finish";
                 this._Callback(args);
             }
             else if (e.States == States.Failed)
             {
-                e.Result = string.Format("finish");
+                e.Result = "finish";
                 this._Callback(e);
             }
         }
@@ -763,7 +762,7 @@ namespace Wellevio
         {
             if (e.States == States.Failed)
             {
-                e.Result = string.Format("finish");
+                e.Result = "finish";
                 this._Callback(e);
             }
             else if (e.States == States.Success)
@@ -783,7 +782,7 @@ namespace Wellevio
                 EventHandlersArgs Args = new EventHandlersArgs();
                 Args.States = States.Closed;
                 Args.ErrCode = 0;
-                Args.Result = string.Format("finish");
+                Args.Result = "finish";
                 this._Callback(Args);
             }
         }
@@ -969,8 +968,8 @@ namespace Wellevio
                     {
                         if (_DB.CreateDB(UserFolderName + "/" + savedFolder + "/" + savedFolder + ".xdb"))
                         {
-                            String cmd1 = String.Format("From,To,CC,Bcc,Subject,Time,HasAttachment,AttachmentUris,HasDownloaded,SavedFolder,Body," +
-                                "BelongMailBox,BodyType,ForwardUID");
+                            String cmd1 = "From,To,CC,Bcc,Subject,Time,HasAttachment,AttachmentUris,HasDownloaded,SavedFolder,Body," +
+                                "BelongMailBox,BodyType,ForwardUID";
                             DBGrid dbg1 = _DB.Select(cmd1);
                             if (dbg1.RowCount == 0)
                             {

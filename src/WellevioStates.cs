@@ -62,12 +62,12 @@ namespace Wellevio
         #region Wellevio  Running options
         static public bool IsTombstoneStatus()
         {
-            return !((App)(Application.Current)).IsTombstone;
+            return !((App)Application.Current).IsTombstone;
         }
 
         static private void MarkTombstoneExit()
         {
-            ((App)(Application.Current)).IsTombstone = true;
+            ((App)Application.Current).IsTombstone = true;
         }
         #endregion
 

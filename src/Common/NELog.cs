@@ -60,7 +60,6 @@ namespace Wellevio
             try {
                 DateTime now = DateTime.Now;
                 string szTime = now.ToString("yyyy-MM-dd HH:mm:ss");
-                string szThreadID = string.Empty;
 
                 string szOut = String.Format("{0}[{1}] {2}\r\n", aLevel.ToString(), szTime, szLog);
 

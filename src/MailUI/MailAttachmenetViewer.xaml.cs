@@ -488,7 +488,7 @@ namespace Wellevio.MailUI
                         if (!RenderImage(data))
                         {
                             NELog.LogMsg(LogLevel.KEY_INFO,
-                                string.Format("附件 下载，图片显示失败"));
+                                "附件 下载，图片显示失败");
                             MessageBox.Show(StringResourceManager.GetString(StringResourceID.SID_TypeNotSupported));
                         }
                     }
@@ -520,7 +520,7 @@ namespace Wellevio.MailUI
                     else
                     {
                         NELog.LogMsg(LogLevel.KEY_INFO,
-                                string.Format("附件 下载，不支持的后缀格式"));
+                                "附件 下载，不支持的后缀格式");
                         MessageBox.Show(StringResourceManager.GetString(StringResourceID.SID_TypeNotSupported));
                         NavigationService.GoBack();
                     }

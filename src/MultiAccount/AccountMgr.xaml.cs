@@ -309,7 +309,7 @@ namespace Wellevio.MultiAccount
                 string urs = elem.URS;
                 string strUrl = @"/MultiAccount/EditAccount.xaml?";
                 strUrl += string.Format("urs={0}", urs);
-                strUrl += string.Format("&mode=view");
+                strUrl += "&mode=view";
 
                 this.NavigationService.Navigate(new Uri(strUrl, UriKind.Relative));
             }

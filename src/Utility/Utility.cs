@@ -193,10 +193,7 @@ namespace Wellevio
                 len++;
             }
 
-            Encoding e1 = Encoding.UTF8;
-            Encoding e2 = Encoding.Unicode;
-
-            byte[] pOutBuf = Encoding.Convert(e1, e2, pBuf, idx, len);
+            byte[] pOutBuf = Encoding.Convert(Encoding.UTF8, Encoding.Unicode, pBuf, idx, len);
             
             if (pOutBuf == null)
             {
